@@ -5,8 +5,7 @@ using System.Linq;
 using System.Drawing;
 using System.Drawing.Printing;
 
-using TorvavoNode.Schema.SD;
-using Zalvazo.Common.Extensions.Drawing;
+using Zalvazo.Common.NodeTree.Schema.SD;
 
 namespace WelraVex
 {

@@ -5,9 +5,9 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 
-using TorvavoFile;
-using TorvavoNode.Schema.SD;
-using TorvavoFile.Helpers;
+using Zalvazo.Common.NodeTree.Schema.SD;
+using TorvavoNode = Zalvazo.Common.NodeTree;
+using Pr0file = Zalvazo.File.SDFile;
 
 namespace WelraVex
 {
@@ -66,7 +66,7 @@ namespace WelraVex
 		public bool SetProfileData(string filename, Guid balias)
 		{
 			bool dataset = false;
-			TorvavoFile.Pr0file file = new TorvavoFile.Pr0file();
+			Pr0file file = new Pr0file();
 			if (file.Open(filename) && file.Root != null)
 			{
 				dataset = SetProfileData(file.Root, balias);

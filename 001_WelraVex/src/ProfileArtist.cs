@@ -1,8 +1,7 @@
 using System;
 using System.Drawing;
-using TorvavoNode;
-using TorvavoNode.Schema.SI;
-using TorvavoNode.Schema.SD;
+using Zalvazo.Common.NodeTree;
+using Zalvazo.Common.NodeTree.Schema.SD;
 using System.Globalization;
 using System.Windows.Forms;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using Zalvazo.Common.Uos;
+using SaiNode = Zalvazo.Common.NodeTree;
 
 namespace WelraVex
 {

@@ -4,10 +4,8 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using Pr0fileEditorForms = Pr0fileEditor_Forms.Properties.Resources;
 using TorvavoNode = Zalvazo.Common.NodeTree;
 using SD = Zalvazo.Common.NodeTree.Schema.SD;
-using WelraVex = WelraVexCQuencta.PrintPr0fileCQuencta;
 
 namespace Zalvazo.ProfileEditorControl
 {
@@ -356,7 +354,7 @@ namespace Zalvazo.ProfileEditorControl
 				string ext = Path.GetExtension(m_doc.Path);
 				// A titled file without the .pr0 extension preselects the "All Files" filter,
 				// which is index 2 because the filter index counts from 1.
-				if (ext != sfd.DefaultExt)
+				if (ext != "." + sfd.DefaultExt)
 					sfd.FilterIndex = 2;
 			}
 		}

@@ -6,6 +6,7 @@ using Zalvazo.CustomArgs;
 using Zalvazo.Interfaces;
 using Zalvazo.ProfileControl;
 using Zalvazo.ProfileEvents;
+using SaiNode = Zalvazo.Common.NodeTree;
 
 namespace LYNX9
 {

@@ -2,10 +2,9 @@ using System.Windows.Controls;
 using Zalvazo.ProfileControl;
 using Zalvazo.CustomArgs;
 using Zalvazo.Interfaces;
-using Zalvazo.ProfileConstants;
 using Zalvazo.ProfileEvents;
-using SaiNode;
-using SaiNode.Schema.SD;
+using Zalvazo.Common.NodeTree;
+using Zalvazo.Common.NodeTree.Schema.SD;
 using System.Windows;
 
 namespace LYNX9

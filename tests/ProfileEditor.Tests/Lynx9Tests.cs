@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Threading;
+using LYNX9;
+using Xunit;
+using Zalvazo.Devices;
+using Zalvazo.Devices.FeatureIds;
+
+namespace ProfileEditor.Tests
+{
+    /// <summary>
+    /// The LYNX9 plug-in's device rules (no WPF). The pad is a stand-in device in a folder of its
+    /// own; the collection keeps tests that set ZALVAZO_DEVICES from running at the same time.
+    /// </summary>
+    [Collection("Device stand-in")]
+    public class Lynx9Tests : IDisposable
+    {
+        private readonly string m_folder = Path.Combine(Path.GetTempPath(), "zalvazo-devices-lynx9-" + Guid.NewGuid());
+
+        public Lynx9Tests()
+        {
+            Directory.CreateDirectory(m_folder);
+            Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", m_folder);
+        }
+
+        public void Dispose()
+        {
+            Lynx9Interface.Instance.Device = null;
+            Directory.Delete(m_folder, true);
+        }
+
+        /// <summary>
+        /// Plugs in a pad with these feature reports and its battery at 57%, hands it to
+        /// Lynx9Interface and waits for the battery thread's first read (a device taken away
+        /// before that read stops the thread with an exception).
+        /// </summary>
+        private void PlugIn(params byte[][] features)
+        {
+            File.WriteAllText(Path.Combine(m_folder, "lynx9.device"), "link=lynx9\nvid=0x0738\npid=0x5267\n");
+            HidDevice pad = new HidDevice("lynx9");
+            pad.SetFeature(new byte[] { FeatureId.BatteryLevel, 57 });
+            foreach (byte[] feature in features)
+            {
+                pad.SetFeature(feature);
+            }
+            Lynx9Interface.Instance.Device = pad;
+            Assert.True(SpinWait.SpinUntil(() => Lynx9Interface.Instance.BatteryLevel == 57, 5000));
+        }
+
+        [Theory]
+        [InlineData(AxisValues.ValueGroup.Sticks, AxisValues.Response.Twitch)]
+        [InlineData(AxisValues.ValueGroup.Triggers, AxisValues.Response.Precision)]
+        public void AxisValuesSurviveExportSerializeDeserializeImport(AxisValues.ValueGroup group, AxisValues.Response mode)
+        {
+            AxisValues values = new AxisValues { Sensitivity1 = 0.75, Sensitivity2 = 0.5, Deadband1 = 0.125, Deadband2 = 0.25, ResponseMode = mode };
+            CurveValues curve1, curve2;
+            values.ExportValues(out curve1, out curve2, group);
+
+            CurveValues read1 = new CurveValues(), read2 = new CurveValues();
+            Assert.True(read1.Deserialize(curve1.Serialize(), 0));
+            Assert.True(read2.Deserialize(curve2.Serialize(), 0));
+            AxisValues imported = new AxisValues();
+            imported.ImportValues(read1, read2, group);
+
+            Assert.True(imported == values);
+        }
+
+        [Fact]
+        public void SleepTimeoutWrittenIsReadBack()
+        {
+            PlugIn();
+            ushort value;
+
+            Assert.True(Lynx9Interface.Instance.SetSleepTimeout(1800));
+            Assert.True(Lynx9Interface.Instance.GetSleepTimeout(out value));
+            Assert.Equal(1800, value);
+        }
+
+        [Fact]
+        public void FirmwareVersionAndBatteryLevelComeFromTheirFeatureReports()
+        {
+            PlugIn(new byte[] { FeatureId.VersionNumber, 0x01, 0x23 });
+
+            // PlugIn has seen the battery level of its report arrive.
+            Assert.Equal(0x0123, Lynx9Interface.Instance.FirmwareVersion);
+        }
+    }
+}

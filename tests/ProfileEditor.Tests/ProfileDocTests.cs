@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using Pr0fileEditorForms;
+using TorvavoDoc;
+using Zalvazo.Common.NodeTree;
+using Zalvazo.Common.NodeTree.Schema.SD;
+using Zalvazo.CustomArgs;
+using Zalvazo.DeviceSeeds;
+using Zalvazo.ProfileEditorControl;
+
+namespace ProfileEditor.Tests
+{
+	/// <summary>
+	/// ProfileDoc driven the way MainForm drives it, over a seed with a button, an axis and a hat.
+	/// </summary>
+	[Collection("Device stand-in")]
+	public class ProfileDocTests : IDisposable
+	{
+		private static readonly Guid Balias = Guid.NewGuid();
+		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "profiledoc-test-" + Guid.NewGuid());
+
+		public ProfileDocTests()
+		{
+			Directory.CreateDirectory(m_folder);
+			Seeds.Instance.InitializeAnEmptySeedList();
+			Seeds.Instance.AddSeed("<Profile><ControllerList><Controller Guid=\"" + Balias + "\" Group=\"Test\"><ControlList>"
+				+ "<ControlButton Hid=\"589825\" RoleType=\"CommandList\" /><ControlAxis Hid=\"65584\" RoleType=\"MouseX\" />"
+				+ "<ControlHat Hid=\"65593\" Way=\"8\" RoleType=\"Banded\" /></ControlList><ShiftList><Shift Guid=\"" + Balias + "\" Fallback=\"" + Balias
+				+ "\" /></ShiftList></Controller></ControllerList></Profile>");
+			Seeds.Instance.CurIndex = 0;
+		}
+
+		public void Dispose()
+		{
+			Seeds.Instance.InitializeAnEmptySeedList();
+			Directory.Delete(m_folder, true);
+		}
+
+		private static ProfileDoc NewDoc()
+		{
+			ProfileDoc doc = new ProfileDoc();
+			Assert.True(DocFileOps.New(doc));
+			return doc;
+		}
+
+		private static Shift DefaultShift(ProfileDoc doc)
+		{
+			return doc.ShiftList.FindChild(NotSavedNode.StaticTag).FindChild(Shift.StaticTag) as Shift;
+		}
+
+		[Fact]
+		public void NewProfileIsUntitledAndGainsTheSeedsNodes()
+		{
+			ProfileDoc doc = NewDoc();
+
+			Assert.False(doc.Doc.Title.HasTitle || doc.IsDirty);
+			Assert.Equal(Localize.Untitled, doc.CurrentProfile.Name);
+			Assert.Equal(Balias, doc.CurrentController.Guid);
+			ControlList controls = doc.CurrentController.FindChild(ControlList.StaticTag) as ControlList;
+			Assert.Equal(3, controls.NChildren);
+			Shift defaultShift = DefaultShift(doc);
+			Assert.True(defaultShift.Guid == defaultShift.Fallback && !defaultShift.Save);
+			Shift shift = doc.ShiftList.FindChild(Shift.StaticTag) as Shift;
+			Assert.Equal(new[] { 0, 1, 2 }, controls.Controls.Select(c => c.Index));
+			Assert.Same(controls.GetChild(2), shift.Controls[2].Template);
+			Band[] bands = shift.Controls[2].FindChild(Bands.StaticTag).Cast<Band>().ToArray();
+			Assert.Equal(Enumerable.Range(0, 9).Select(v => (uint)v), bands.Select(b => b.Value));
+			Assert.NotNull(shift.Controls[1].FindChild(MouseX.StaticTag));
+		}
+
+		[Fact]
+		public void DataChangeDirtiesAndSaveThenOpenKeepsTheChange()
+		{
+			ProfileDoc doc = NewDoc();
+			MouseX mouse = (doc.ShiftList.FindChild(Shift.StaticTag) as Shift).Controls[1].FindChild(MouseX.StaticTag) as MouseX;
+			mouse.Sensitivity = 27;
+			doc.DataChangeHandler(new ControlDataChangeArgs(mouse));
+			Assert.True(doc.IsDirty);
+
+			string path = Path.Combine(m_folder, "Race.pr0");
+			doc.Doc.Title.Path = path;
+			Assert.True(DocFileOps.Save(doc));
+			Assert.False(doc.IsDirty);
+			Assert.Equal("Race", doc.CurrentProfile.Name);
+
+			ProfileDoc reopened = new ProfileDoc();
+			Assert.True(reopened.Doc.File.Open(path));
+			reopened.OnNewDoc();
+			Assert.Equal("Race", reopened.CurrentProfile.Name);
+			Shift shift = reopened.ShiftList.FindChild(Shift.StaticTag) as Shift;
+			Assert.Equal(27u, ((MouseX)shift.Controls[1].FindChild(MouseX.StaticTag)).Sensitivity);
+		}
+
+		[Fact]
+		public void CancelOnTheSavePromptKeepsADirtyDocumentOpen()
+		{
+			ProfileDoc doc = NewDoc();
+			doc.SetDirty();
+			string prompt = null;
+			Timer answer = new Timer { Interval = 200 };
+			answer.Tick += (sender, e) =>
+			{
+				Form box = Application.OpenForms.Cast<Form>().LastOrDefault();
+				if (box != null)
+				{
+					answer.Stop();
+					prompt = box.Text;
+					box.DialogResult = DialogResult.Cancel;
+				}
+			};
+			answer.Start();
+
+			Assert.False(DocFileOps.Close(doc));
+			answer.Dispose();
+			Assert.Equal(Localize.ProfileEditor, prompt);
+			Assert.True(doc.IsDirty);
+		}
+
+		[Fact]
+		public void SaveDialogKeepsTheProfilesFilterForATitledPr0()
+		{
+			ProfileDoc doc = NewDoc();
+			doc.Doc.Title.Path = Path.Combine(m_folder, "Race.pr0");
+			using (SaveFileDialog sfd = new SaveFileDialog())
+			{
+				doc.BeforeShowFileSaveDialog(sfd);
+				Assert.Equal(1, sfd.FilterIndex);
+			}
+		}
+	}
+}
