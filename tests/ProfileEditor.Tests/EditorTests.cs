@@ -93,7 +93,29 @@ namespace ProfileEditor.Tests
             Environment.SetEnvironmentVariable("ZALVAZO_DEVICES", DeviceFolder);
             File.WriteAllLines(Path.Combine(DeviceFolder, "pad.device"), new string[] { "link=" + Link, "alias=" + Guid.NewGuid(),
                 "balias=" + Seeds.Instance.CurSeed.Guid, "buttons=0x00090001 0x00090002", "axes=0x00010030", "profile=" + profile });
-            Run(() => EventsInstance.Events.DeviceChanged.Broadcast(new DeviceChangedArgs(new TorontoDevice(Link))));
+            Run(() =>
+            {
+                // The device's reader hands its reports to the context current here. Mono's own
+                // WinForms context sends to the thread that first used it, which may be another
+                // test's, so reports are sent to the host's thread explicitly.
+                SynchronizationContext.SetSynchronizationContext(new HostContext(m_host));
+                EventsInstance.Events.DeviceChanged.Broadcast(new DeviceChangedArgs(new TorontoDevice(Link)));
+            });
+        }
+
+        private class HostContext : SynchronizationContext
+        {
+            private readonly Control m_control;
+
+            public HostContext(Control control)
+            {
+                m_control = control;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                m_control.BeginInvoke(callback, state);
+            }
         }
 
         public void Unplug()

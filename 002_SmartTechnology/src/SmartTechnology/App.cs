@@ -40,7 +40,7 @@ namespace SmartTechnology
         public void InitializeComponent()
         {
             DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(Application_DispatcherUnhandledException);
-            StartupUri = new System.Uri("SmartTechnology.xaml", System.UriKind.Relative);
+            StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
         }
         
 

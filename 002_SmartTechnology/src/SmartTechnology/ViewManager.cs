@@ -8,6 +8,7 @@ using Zalvazo.DeviceSeeds;
 using System.Drawing;
 using System.IO;
 using System.Xml;
+using SaiNode = Zalvazo.Common.NodeTree;
 
 namespace SmartTechnology
 {

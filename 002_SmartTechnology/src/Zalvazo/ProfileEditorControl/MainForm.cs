@@ -9,12 +9,12 @@ using Pr0fileEditorForms;
 
 using Zalvazo.ProfileEvents;
 using Zalvazo.DeviceSeeds;
-using SaiDoc;
-using SaiNode;
-using SaiNode.Schema.SD;
-using SaiInplaceEdit;
+using SaiDoc = TorvavoDoc;
+using Zalvazo.Common.NodeTree;
+using Zalvazo.Common.NodeTree.Schema.SD;
+using TorvavoInplaceEdit;
 using Zalvazo.Exceptions;
-using Zalvazo.ProfileEditor_Control;
+using Zalvazo.MessageBox;
 namespace Zalvazo.ProfileEditorControl
 {
     public class MainForm : UserControl
