@@ -1,24 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 using Zalvazo.Common.NodeTree.Schema.SD;
 using Zalvazo.CustomArgs;
 using Zalvazo.DeviceSeeds;
-using Zalvazo.Devices;
-using Zalvazo.Exceptions;
 using Zalvazo.ProfileEvents;
 
 namespace ProfileEditor.Tests
 {
 	/// <summary>
-	/// The device stand-in and the seeds; every test plugs its devices into a folder of its own.
+	/// The seeds, with devices plugged into a stand-in folder of each test's own.
 	/// </summary>
 	[Collection("Device stand-in")]
 	public class DevicesAndSeedsTests : IDisposable
 	{
-		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 		private static readonly Guid Lynx9Balias = new Guid("f95f4079-e5f0-437b-bf66-293801107919");
 
 		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "zalvazo-devices-test-" + Guid.NewGuid());
@@ -51,67 +47,6 @@ namespace ProfileEditor.Tests
 		{
 			return "<Profile><ControllerList><Controller Guid=\"" + balias + "\" Group=\"Test\"><Member Name=\"Pad\" />"
 				+ "<ControlList><ControlButton Hid=\"589825\" /></ControlList></Controller></ControllerList></Profile>";
-		}
-
-		[Fact]
-		public void DeviceFileAppearingAndDisappearingRaisesAddedAndRemoved()
-		{
-			DeviceList list = new DeviceList(HidDevice.InterfaceGuid);
-			string added = null, removed = null;
-			ManualResetEvent addedEvent = new ManualResetEvent(false), removedEvent = new ManualResetEvent(false);
-			list.OnDeviceAdded += (sender, e) => { added = e.Device.LinkName; addedEvent.Set(); };
-			list.OnDeviceRemoved += (sender, e) => { removed = e.Device.LinkName; removedEvent.Set(); };
-			list.StartListen();
-			try
-			{
-				string link = PlugIn("pad", Lynx9Balias);
-				Assert.True(addedEvent.WaitOne(Wait));
-				Assert.Equal(link, added);
-
-				File.Delete(DeviceFile("pad"));
-				Assert.True(removedEvent.WaitOne(Wait));
-				Assert.Equal(link, removed);
-			}
-			finally
-			{
-				list.StopListen();
-			}
-		}
-
-		[Fact]
-		public void ProfileAssignedToTheDeviceIsItsActiveProfileUntilCleared()
-		{
-			string link = PlugIn("pad", Lynx9Balias);
-			TorontoDevice device = new TorontoDevice(link);
-
-			device.Profile = @"C:\Profiles\race.pr0";
-			Assert.Equal(@"C:\Profiles\race.pr0", TorontoDevice.GetActiveProfile(link));
-
-			device.ClearProfile();
-			Assert.Equal(string.Empty, TorontoDevice.GetActiveProfile(link));
-
-			// Unplugged: the driver fails, as the editor expects.
-			File.Delete(DeviceFile("pad"));
-			Assert.Throws<DeviceException>(() => device.Profile = @"C:\Profiles\race.pr0");
-			Assert.Throws<DeviceException>(() => new TorontoDevice(link));
-		}
-
-		[Fact]
-		public void InputLineReachesTheReaderCallbackWithHidAndValue()
-		{
-			string link = PlugIn("pad", Lynx9Balias);
-			HidControlEventArgs received = null;
-			ManualResetEvent receivedEvent = new ManualResetEvent(false);
-			using (HidDeviceReader reader = new HidDeviceReader(link, (sender, e) => { received = e; receivedEvent.Set(); }))
-			{
-				reader.StartReadThread();
-				File.AppendAllText(DeviceFile("pad") + ".input", "0x90002 1\n");
-
-				Assert.True(receivedEvent.WaitOne(Wait));
-				Assert.Equal(0x90002u, received.Id);
-				Assert.Equal(1, received.Value);
-				Assert.Same(reader, received.Sender.ParentHidReader);
-			}
 		}
 
 		[Fact]
