@@ -265,15 +265,14 @@ namespace Zalvazo.Branding.Mainstream
         }
 
         /// <summary>
-        /// The editor shows with the first page (programming), or always when there is none.
+        /// The editor shows with the first page (programming).
         /// </summary>
         private void Event_Tabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (e.OriginalSource != w_tabs)
                 return;
 
-            bool programming = m_pages[(int)TabPosition.First] == null || w_tabs.SelectedItem == m_pages[(int)TabPosition.First];
-            w_profileEditor.Visibility = programming ? Visibility.Visible : Visibility.Collapsed;
+            w_profileEditor.Visibility = w_tabs.SelectedItem == m_pages[(int)TabPosition.First] ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void Event_ProfileEditor_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -10,21 +10,12 @@ namespace Zalvazo.WPF_ControlLib
     public class AxisResponseCurve
     {
         /// <summary>
-        /// The shape between dead band and saturation. Curvature bends it: 0 is straight,
-        /// positive values answer faster near the start, negative ones slower.
+        /// The shape between dead band and saturation: output = t to the power 4^-Curvature, so
+        /// 0 is straight, positive values answer faster near the start, negative ones slower.
         /// </summary>
         public enum CurveType : byte
         {
-            /// <summary>Output = t to the power 4^-Curvature.</summary>
-            Power = 0,
-            /// <summary>The power curve mirrored about the middle, so both ends bend alike.</summary>
-            SCurve = 1
-        }
-
-        public AxisResponseCurve()
-        {
-            SaturationX = 1.0;
-            SaturationY = 1.0;
+            Power = 0
         }
 
         public double SaturationX { get; set; }
@@ -61,12 +52,7 @@ namespace Zalvazo.WPF_ControlLib
                 return SaturationY;
 
             double t = (input - DeadBand) / (SaturationX - DeadBand);
-            double exponent = Math.Pow(4.0, -Curvature);
-            if (Curve == CurveType.SCurve)
-                t = t < 0.5 ? Math.Pow(2.0 * t, exponent) / 2.0 : 1.0 - Math.Pow(2.0 - 2.0 * t, exponent) / 2.0;
-            else
-                t = Math.Pow(t, exponent);
-            return t * SaturationY;
+            return Math.Pow(t, Math.Pow(4.0, -Curvature)) * SaturationY;
         }
     }
 }

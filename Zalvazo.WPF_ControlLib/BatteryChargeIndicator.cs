@@ -22,7 +22,6 @@ namespace Zalvazo.WPF_ControlLib
         /// </summary>
         public int Value
         {
-            get { return m_value; }
             set { m_value = value; InvalidateVisual(); }
         }
 

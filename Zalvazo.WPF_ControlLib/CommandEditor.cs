@@ -41,17 +41,12 @@ namespace Zalvazo.WPF_ControlLib
             panel.Children.Add(m_list);
             Content = panel;
 
-            ApplyLocalizationStrings();
+            m_create.Content = Localize.CreateNew;
         }
 
         public bool EnableAdvancedEditor
         {
             set { m_newCommand.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
-        }
-
-        internal void ApplyLocalizationStrings()
-        {
-            m_create.Content = Localize.CreateNew;
         }
 
         /// <summary>

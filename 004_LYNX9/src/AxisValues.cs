@@ -89,7 +89,6 @@ namespace LYNX9
             curve.SaturationX = saturation;
             curve.SaturationY = sensitivity;
             curve.DeadBand = deadband;
-            curve.Curve = CurveValues.CurveType.Power;
 
             switch (ResponseMode)
             {

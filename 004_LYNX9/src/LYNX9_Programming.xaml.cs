@@ -147,19 +147,19 @@ namespace LYNX9
                     {
                         // Each storyboard shows one page and collapses the other two.
                         Storyboard sb = this.FindResource("ShowPage1") as Storyboard;
-                        sb.Begin(this);
+                        sb.Begin();
                         break;
                     }
                 case 2:
                     {
                         Storyboard sb = this.FindResource("ShowPage2") as Storyboard;
-                        sb.Begin(this);
+                        sb.Begin();
                         break;
                     }
                 case 3:
                     {
                         Storyboard sb = this.FindResource("ShowPage3") as Storyboard;
-                        sb.Begin(this);
+                        sb.Begin();
                         break;
                     }
                 default:

@@ -451,6 +451,8 @@ namespace LYNX9
 
           byte[] axis1data = GetDataStore(id1);
           byte[] axis2data = GetDataStore(id2);
+          if (axis1data == null || axis2data == null)
+              return false;
 
           int offset = 0;
 

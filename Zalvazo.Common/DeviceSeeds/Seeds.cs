@@ -31,7 +31,7 @@ namespace Zalvazo.DeviceSeeds
 			string[] args = Environment.GetCommandLineArgs();
 			for (int i = 1; i + 1 < args.Length; i++)
 			{
-				if (args[i] == "-link" || args[i] == "/link")
+				if (args[i] == "-link")
 					m_cmdLineLink = args[i + 1];
 			}
 		}

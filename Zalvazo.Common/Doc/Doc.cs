@@ -18,7 +18,7 @@ namespace TorvavoDoc
 
 	public interface IDocFile
 	{
-		bool New();
+		void New();
 		bool Open(string path);
 		bool Save(string path);
 	}
@@ -86,12 +86,11 @@ namespace TorvavoDoc
 			m_dirty = true;
 		}
 
-		public bool New()
+		public void New()
 		{
 			m_file.Root = null;
 			Path = null;
 			m_dirty = false;
-			return true;
 		}
 
 		public bool Open(string path)

@@ -4,7 +4,7 @@ using System.IO;
 namespace Zalvazo
 {
     /// <summary>
-    /// The program's folders, without a trailing separator.
+    /// The program's folders, without a trailing separator (except Manuals).
     /// </summary>
     public static class Folders
     {
@@ -39,9 +39,12 @@ namespace Zalvazo
             get { return Path.Combine(GalraZoRoot, "Profiles"); }
         }
 
+        /// <summary>
+        /// With a trailing separator: its caller appends the manual's name.
+        /// </summary>
         public static string Manuals
         {
-            get { return Path.Combine(GalraZoRoot, "Manuals"); }
+            get { return Path.Combine(GalraZoRoot, "Manuals") + Path.DirectorySeparatorChar; }
         }
     }
 }

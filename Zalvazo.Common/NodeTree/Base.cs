@@ -101,12 +101,11 @@ namespace Zalvazo.Common.NodeTree
 		/// <summary>
 		/// Moves this node into the sibling's parent, just before the sibling.
 		/// </summary>
-		public Base InsertBefore(Base sibling)
+		public void InsertBefore(Base sibling)
 		{
 			Parent = null;
 			m_parent = sibling.m_parent;
 			m_parent.m_children.Insert(m_parent.m_children.IndexOf(sibling), this);
-			return this;
 		}
 
 		public void ForEach(Action<Base> action)

@@ -14,7 +14,6 @@ namespace Zalvazo.ProfileControl
         private readonly Border m_icon = new Border();
         private readonly TextBlock m_name = new TextBlock();
         private readonly CommandReceiver m_receiver = new CommandReceiver();
-        private SD.NodeControl m_templateControl;
 
         public CommandSection()
         {
@@ -44,10 +43,8 @@ namespace Zalvazo.ProfileControl
         /// </summary>
         public SD.NodeControl TemplateControl
         {
-            get { return m_templateControl; }
             set
             {
-                m_templateControl = value;
                 m_name.Text = value == null ? string.Empty : value.Name;
                 m_receiver.Hid = value == null ? 0 : value.Hid;
             }

@@ -19,7 +19,7 @@ namespace Zalvazo.ProfileEvents
             // args[0] is the program itself.
             for (int i = 1; i < args.Length; i++)
             {
-                if ((args[i] == "-file" || args[i] == "/file") && i + 1 < args.Length)
+                if (args[i] == "-file" && i + 1 < args.Length)
                 {
                     s_fileName = args[++i];
                 }

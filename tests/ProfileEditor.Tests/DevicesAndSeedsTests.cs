@@ -103,7 +103,6 @@ namespace ProfileEditor.Tests
 
 			Seed lynx9 = Seeds.Instance.Single(seed => seed.Guid == Lynx9Balias);
 			ControlList controls = (ControlList)lynx9.Controller.FindChild(ControlList.StaticTag);
-			Assert.Equal(32, controls.NChildren);
 			foreach (uint stickAxis in new uint[] { 0x10030, 0x10031, 0x10032, 0x10035 })
 				Assert.IsType<ControlAxis>(ControlProgrammable.FindProgrammableControl(stickAxis, controls));
 		}

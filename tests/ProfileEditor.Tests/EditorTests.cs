@@ -193,12 +193,13 @@ namespace ProfileEditor.Tests
         [Fact]
         public void NewReplacesTheOpenProfileWithAnUntitledOne()
         {
-            SavedProfile();
+            string file = SavedProfile();
 
             m_editor.Run(() => EventsInstance.Events.Command_NewProfile.Broadcast(new NoArgs()));
 
             Assert.False(m_editor.Doc.Doc.Title.HasTitle);
             Assert.Equal(Localize.LoadedProfile + ": " + Localize.Untitled, m_editor.ProfileLabel);
+            File.Delete(file);
         }
 
         [Fact]
@@ -277,7 +278,7 @@ namespace ProfileEditor.Tests
                 });
 
                 Assert.NotNull(during);
-                Assert.NotEqual(file, during);
+                Assert.DoesNotContain(during, new string[] { file, "old.pr0" });
                 Assert.False(File.Exists(during));
                 Assert.Equal("old.pr0", m_editor.DeviceProfile);
                 Assert.Equal(file, m_editor.Doc.Doc.Title.Path);

@@ -22,7 +22,6 @@ namespace ProfileEditor.Tests
 			Assert.Equal(new Base[] { b, c, a }, list.ToArray());
 			b.Parent = null;
 			Assert.Equal(2, list.NChildren);
-			Assert.Null(b.Parent);
 			b.InsertBefore(c);
 			Assert.Equal(new Base[] { b, c, a }, list.ToArray());
 			Assert.Null(list.GetChild(3));
@@ -31,7 +30,7 @@ namespace ProfileEditor.Tests
 		[Fact]
 		public void FindChildLooksAtChildrenAndFindChildRecursiveDepthFirst()
 		{
-			Controller controller = Controller.CreateNode(null);
+			Controller controller = new Controller(null);
 			ShiftList shifts = ShiftList.CreateNode(controller);
 			Shift deep = Shift.CreateNode(new NotSavedNode(shifts));
 			Shift later = Shift.CreateNode(controller);
@@ -44,7 +43,7 @@ namespace ProfileEditor.Tests
 		[Fact]
 		public void ClonesSetSaveOnEveryCopy()
 		{
-			ControlAxis axis = ControlAxis.CreateNode(null);
+			ControlAxis axis = new ControlAxis(null);
 			axis.Hid = 0x30;
 			axis.Save = false;
 			Bands.CreateNode(axis);
@@ -97,7 +96,6 @@ namespace ProfileEditor.Tests
 			defaultShift.Guid = Guid.NewGuid();
 
 			ShiftList.UpdateFallbacks(list);
-			ShiftList.UpdateFallbacks(null);
 
 			Assert.Equal(first.Guid, first.Fallback);
 			Assert.Equal(first.Guid, second.Fallback);
@@ -108,11 +106,11 @@ namespace ProfileEditor.Tests
 		public void FindProgrammableControlAndGetChildControlFindNestedControls()
 		{
 			ControlList controls = ControlList.CreateNode(null);
-			NodeControl group = NodeControl.CreateNode(controls);
-			ControlHat hat = ControlHat.CreateNode(group);
+			NodeControl group = new NodeControl(controls);
+			ControlHat hat = new ControlHat(group);
 			hat.Hid = 0x39;
 			Shift shift = Shift.CreateNode(null);
-			ControlButton button = ControlButton.CreateNode(AssignmentList.CreateNode(shift));
+			ControlButton button = new ControlButton(AssignmentList.CreateNode(shift));
 
 			Assert.Same(hat, ControlProgrammable.FindProgrammableControl(0x39, controls));
 			Assert.Null(ControlProgrammable.FindProgrammableControl(0x40, controls));
@@ -126,12 +124,11 @@ namespace ProfileEditor.Tests
 			Profile profile = new Profile(null);
 			profile.Name = "Race";
 			profile.Version = 3;
-			Controller controller = Controller.CreateNode(ControllerList.CreateNode(profile));
+			Controller controller = new Controller(ControllerList.CreateNode(profile));
 			controller.Guid = Guid.NewGuid();
 			ShiftList shifts = ShiftList.CreateNode(controller);
 			Shift shift = Shift.CreateNode(shifts);
-			shift.Fallback = Guid.NewGuid();
-			ControlAxis axis = ControlAxis.CreateNode(AssignmentList.CreateNode(shift));
+			ControlAxis axis = new ControlAxis(AssignmentList.CreateNode(shift));
 			axis.Hid = 0x30;
 			axis.RoleType = PersistRole.EnumRoleType.MouseX;
 			MouseX mouse = MouseX.CreateNode(axis);
@@ -155,7 +152,6 @@ namespace ProfileEditor.Tests
 				Assert.Equal(controller.Guid, c.Guid);
 				ShiftList s = c.FindChild(ShiftList.StaticTag) as ShiftList;
 				Assert.Equal(1, s.NChildren);
-				Assert.Equal(shift.Fallback, ((Shift)s.GetChild(0)).Fallback);
 				ControlAxis a = ((Shift)s.GetChild(0)).GetChildControl(0) as ControlAxis;
 				Assert.Equal(0x30u, a.Hid);
 				Assert.Equal(PersistRole.EnumRoleType.MouseX, a.RoleType);

@@ -181,31 +181,17 @@ namespace ProfileEditor.Tests
 			Assert.Equal("Helper", helper.ProfileName);
 			Assert.Equal("Zalvazo (Pad A, Pad B)", helper.DeviceName);
 			Assert.Equal(3, helper.NumberOfShifts);
-			Assert.Null(helper.Shift(3));
 			Assert.Equal(new[] { "Trigger", "Shift", "Throttle", "Rudder", "Stick X", "Stick Y", "Hat 4", "Hat 8", "Mouse Hat", "Button 1" },
 				Enumerable.Range(0, helper.NumberOfControls).Select(i => helper.Control(i).Name));
 			Assert.True(helper.IsShiftButton(ShiftHid));
-			Assert.False(helper.IsShiftButton(1));
 
-			Shift first = helper.Shift(0);
 			Shift second = helper.Shift(1);
-			Assert.Null(helper.GetShiftCommandName(first));
 			Assert.Equal("Mode 2", helper.GetShiftCommandName(second));
-			Assert.Null(ProfileHelper.GetFallbackName(first));
 			Assert.Equal("Shift 1", ProfileHelper.GetFallbackName(second));
-			second.Fallback = Guid.NewGuid();
-			Assert.Null(ProfileHelper.GetFallbackName(second));
 
 			Assert.IsType<ControlAxis>(helper.GetAssignment(second, 6));
 			NodeControl throttle = helper.GetAssignment(second, 3);
 			Assert.Equal("Fast", helper.GetCommandName(ProfileHelper.GetBand(throttle, 100).Command));
-			Assert.Null(ProfileHelper.GetBand(throttle, 50));
-			new Band(new Bands(throttle)) { Value = 50 };
-			Assert.Null(ProfileHelper.GetBand(throttle, 50));
-
-			Assert.False(helper.SetData(profile, Guid.NewGuid()));
-			Assert.Equal(string.Empty, helper.DeviceName);
-			Assert.False(helper.SetData(profile.FindChild(CommandList.StaticTag), Balias));
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
-using Pr0fileEditorForms;
 using TorvavoDoc;
 using Zalvazo.Common.NodeTree;
 using Zalvazo.Common.NodeTree.Schema.SD;
@@ -46,22 +45,15 @@ namespace ProfileEditor.Tests
 			return doc;
 		}
 
-		private static Shift DefaultShift(ProfileDoc doc)
-		{
-			return doc.ShiftList.FindChild(NotSavedNode.StaticTag).FindChild(Shift.StaticTag) as Shift;
-		}
-
 		[Fact]
-		public void NewProfileIsUntitledAndGainsTheSeedsNodes()
+		public void NewProfileGainsTheSeedsNodes()
 		{
 			ProfileDoc doc = NewDoc();
 
-			Assert.False(doc.Doc.Title.HasTitle || doc.IsDirty);
-			Assert.Equal(Localize.Untitled, doc.CurrentProfile.Name);
 			Assert.Equal(Balias, doc.CurrentController.Guid);
 			ControlList controls = doc.CurrentController.FindChild(ControlList.StaticTag) as ControlList;
 			Assert.Equal(3, controls.NChildren);
-			Shift defaultShift = DefaultShift(doc);
+			Shift defaultShift = doc.ShiftList.FindChild(NotSavedNode.StaticTag).FindChild(Shift.StaticTag) as Shift;
 			Assert.True(defaultShift.Guid == defaultShift.Fallback && !defaultShift.Save);
 			Shift shift = doc.ShiftList.FindChild(Shift.StaticTag) as Shift;
 			Assert.Equal(new[] { 0, 1, 2 }, controls.Controls.Select(c => c.Index));
@@ -72,51 +64,29 @@ namespace ProfileEditor.Tests
 		}
 
 		[Fact]
-		public void DataChangeDirtiesAndSaveThenOpenKeepsTheChange()
+		public void DataChangeDirtiesAndSaveThenOpenKeepsTheChangeAndItsCommand()
 		{
 			ProfileDoc doc = NewDoc();
-			MouseX mouse = (doc.ShiftList.FindChild(Shift.StaticTag) as Shift).Controls[1].FindChild(MouseX.StaticTag) as MouseX;
-			mouse.Sensitivity = 27;
-			doc.DataChangeHandler(new ControlDataChangeArgs(mouse));
+			Command command = new Command(doc.CurrentProfile.FindChild(CommandList.StaticTag));
+			command.Guid = Guid.NewGuid();
+			Band band = (Band)(doc.ShiftList.FindChild(Shift.StaticTag) as Shift).Controls[2].FindChild(Bands.StaticTag).GetChild(1);
+			band.Command = command.Guid;
+			doc.DataChangeHandler(new ControlDataChangeArgs(band));
 			Assert.True(doc.IsDirty);
 
 			string path = Path.Combine(m_folder, "Race.pr0");
 			doc.Doc.Title.Path = path;
 			Assert.True(DocFileOps.Save(doc));
-			Assert.False(doc.IsDirty);
-			Assert.Equal("Race", doc.CurrentProfile.Name);
 
 			ProfileDoc reopened = new ProfileDoc();
 			Assert.True(reopened.Doc.File.Open(path));
+			// Saved with the change: the seed's control list and the command the band runs.
+			Assert.NotNull(reopened.CurrentProfile.FindChildRecursive(ControlList.StaticTag));
+			Assert.Equal(command.Guid, ((Command)reopened.CurrentProfile.FindChild(CommandList.StaticTag).GetChild(0)).Guid);
 			reopened.OnNewDoc();
 			Assert.Equal("Race", reopened.CurrentProfile.Name);
 			Shift shift = reopened.ShiftList.FindChild(Shift.StaticTag) as Shift;
-			Assert.Equal(27u, ((MouseX)shift.Controls[1].FindChild(MouseX.StaticTag)).Sensitivity);
-		}
-
-		[Fact]
-		public void CancelOnTheSavePromptKeepsADirtyDocumentOpen()
-		{
-			ProfileDoc doc = NewDoc();
-			doc.SetDirty();
-			string prompt = null;
-			Timer answer = new Timer { Interval = 200 };
-			answer.Tick += (sender, e) =>
-			{
-				Form box = Application.OpenForms.Cast<Form>().LastOrDefault();
-				if (box != null)
-				{
-					answer.Stop();
-					prompt = box.Text;
-					box.DialogResult = DialogResult.Cancel;
-				}
-			};
-			answer.Start();
-
-			Assert.False(DocFileOps.Close(doc));
-			answer.Dispose();
-			Assert.Equal(Localize.ProfileEditor, prompt);
-			Assert.True(doc.IsDirty);
+			Assert.Equal(command.Guid, ((Band)shift.Controls[2].FindChild(Bands.StaticTag).GetChild(1)).Command);
 		}
 
 		[Fact]

@@ -28,16 +28,16 @@ namespace ProfileEditor.Tests
         public ProfileOperationsTests()
         {
             Profile profile = new Profile(null);
-            Controller controller = Controller.CreateNode(ControllerList.CreateNode(profile));
+            Controller controller = new Controller(ControllerList.CreateNode(profile));
             ControlList controls = ControlList.CreateNode(controller);
             m_shift = Shift.CreateNode(ShiftList.CreateNode(controller));
             AssignmentList assignments = AssignmentList.CreateNode(m_shift);
             foreach (uint hid in new uint[] { LeftX, LeftY, RightX })
             {
-                ControlAxis template = ControlAxis.CreateNode(controls);
+                ControlAxis template = new ControlAxis(controls);
                 template.Hid = hid;
                 template.RoleType = PersistRole.EnumRoleType.Banded;
-                ControlAxis.CreateNode(assignments).Hid = hid;
+                new ControlAxis(assignments).Hid = hid;
             }
 
             ProfileParts.Instance.Profile = profile;

@@ -90,13 +90,9 @@ namespace SmartTechnology
             }
                 //if corrupt settings file
             catch (Exception ex) {
-                // A settings read that throws is treated as a corrupt user settings file. The
-                // inner exception text is expected to carry the file path between the first pair
-                // of parentheses, so split[1] is that path; if there is no inner exception or no
-                // parentheses this handler itself throws.
-                string inner = ex.InnerException.ToString();
-                string[] split = inner.Split(new char[] { '(', ')' });
-                string filePath = split[1];
+                // A settings read that throws is treated as a corrupt user settings file; the
+                // inner exception names it (its text reads "(path line N)", so it is not parsed).
+                string filePath = ((System.Configuration.ConfigurationErrorsException)ex.InnerException).Filename;
 
                 //delete current(pathological) file
                 if (System.IO.File.Exists(filePath)) {
@@ -504,6 +500,10 @@ namespace SmartTechnology
             Guid linkAlias = Guid.Empty;
             Guid linkBalias = Guid.Empty;
 
+            // No seeds ("no seeds" screen): a plugged-in device has nothing to show.
+            if (seed == null)
+                return;
+
             // Seed can only be
             // - CBNOSE nose axis
             // - FST/SST/MPC/etc.
@@ -558,9 +558,7 @@ namespace SmartTechnology
                     device = Seeds.Instance.FindPluggedInDeviceWithAlias(m_linkAlias);
                 }
 
-                // device can still be null here if no device matches, and then the LinkName access
-                // throws.
-                if (string.Compare(m_connectedDevice, device.LinkName, true, CultureInfo.InvariantCulture) != 0) {
+                if (device == null || string.Compare(m_connectedDevice, device.LinkName, true, CultureInfo.InvariantCulture) != 0) {
                     FireDeviceChangedEvent(device);
                 }
 

@@ -4,14 +4,8 @@ namespace LYNX9.Properties
     internal class Resources
     {
         private static global::System.Resources.ResourceManager resourceMan;
-        private static global::System.Globalization.CultureInfo resourceCulture;
 
-        internal Resources()
-        {
-        }
-
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager
+        private static global::System.Resources.ResourceManager ResourceManager
         {
             get
             {
@@ -24,19 +18,6 @@ namespace LYNX9.Properties
             }
         }
 
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture
-        {
-            get
-            {
-                return resourceCulture;
-            }
-            set
-            {
-                resourceCulture = value;
-            }
-        }
-
         /// <summary>
         /// The default profile for the pad (Resources\Default.pr0).
         /// </summary>
@@ -44,7 +25,7 @@ namespace LYNX9.Properties
         {
             get
             {
-                return ResourceManager.GetString("Default", resourceCulture);
+                return ResourceManager.GetString("Default");
             }
         }
 
@@ -55,7 +36,7 @@ namespace LYNX9.Properties
         {
             get
             {
-                return ResourceManager.GetString("Seed", resourceCulture);
+                return ResourceManager.GetString("Seed");
             }
         }
     }

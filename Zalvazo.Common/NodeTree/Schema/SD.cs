@@ -5,9 +5,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 {
 	public class Profile : Base
 	{
-		public const string StaticTag = "Profile";
 		public Profile(Base parent) : base(parent) { }
-		public static Profile CreateNode(Base parent) { return new Profile(parent); }
 
 		public int Version
 		{
@@ -27,7 +25,6 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 	{
 		public const string StaticTag = "Controller";
 		public Controller(Base parent) : base(parent) { }
-		public static Controller CreateNode(Base parent) { return new Controller(parent); }
 
 		public Guid Guid
 		{
@@ -44,9 +41,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class Member : Base
 	{
-		public const string StaticTag = "Member";
 		public Member(Base parent) : base(parent) { }
-		public static Member CreateNode(Base parent) { return new Member(parent); }
 	}
 
 	public class ControlList : Base
@@ -77,9 +72,6 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 		/// </summary>
 		public static void UpdateFallbacks(ShiftList list)
 		{
-			if (list == null)
-				return;
-
 			List<Shift> shifts = new List<Shift>();
 			foreach (Base child in list)
 			{
@@ -138,9 +130,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class ShiftCommand : Base
 	{
-		public const string StaticTag = "ShiftCommand";
 		public ShiftCommand(Base parent) : base(parent) { }
-		public static ShiftCommand CreateNode(Base parent) { return new ShiftCommand(parent); }
 
 		public Guid Command
 		{
@@ -158,16 +148,12 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class ButtonCombo : Base
 	{
-		public const string StaticTag = "ButtonCombo";
 		public ButtonCombo(Base parent) : base(parent) { }
-		public static ButtonCombo CreateNode(Base parent) { return new ButtonCombo(parent); }
 	}
 
 	public class ButtonHid : Base
 	{
-		public const string StaticTag = "ButtonHid";
 		public ButtonHid(Base parent) : base(parent) { }
-		public static ButtonHid CreateNode(Base parent) { return new ButtonHid(parent); }
 
 		public uint Value
 		{
@@ -192,7 +178,6 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class Command : Base
 	{
-		public const string StaticTag = "Command";
 		public Command(Base parent) : base(parent) { }
 		public static Command CreateNode(Base parent) { return new Command(parent); }
 
@@ -222,8 +207,6 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 	/// </summary>
 	public class Band : Base
 	{
-		public const string StaticTag = "Band";
-		private Command m_commandNode;
 		public Band(Base parent) : base(parent) { }
 		public static Band CreateNode(Base parent) { return new Band(parent); }
 
@@ -240,24 +223,17 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 		}
 
 		/// <summary>
-		/// The command node this band runs; setting it sets Command (null clears it).
+		/// Sets Command to the command node's Guid (null clears it).
 		/// </summary>
 		public Command CommandNode
 		{
-			get { return m_commandNode; }
-			set
-			{
-				m_commandNode = value;
-				Command = value == null ? Guid.Empty : value.Guid;
-			}
+			set { Command = value == null ? Guid.Empty : value.Guid; }
 		}
 	}
 
 	public class Directional : Base
 	{
-		public const string StaticTag = "Directional";
 		public Directional(Base parent) : base(parent) { }
-		public static Directional CreateNode(Base parent) { return new Directional(parent); }
 
 		public uint Sensitivity
 		{
@@ -321,9 +297,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class Mouse : Base
 	{
-		public const string StaticTag = "Mouse";
 		public Mouse(Base parent) : base(parent) { }
-		public static Mouse CreateNode(Base parent) { return new Mouse(parent); }
 
 		public uint XSensitivity
 		{
@@ -358,9 +332,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 	/// </summary>
 	public class NodeControl : Base
 	{
-		public const string StaticTag = "NodeControl";
 		public NodeControl(Base parent) : base(parent) { }
-		public static NodeControl CreateNode(Base parent) { return new NodeControl(parent); }
 
 		public uint Hid
 		{
@@ -377,9 +349,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class ControlProgrammable : NodeControl
 	{
-		public new const string StaticTag = "ControlProgrammable";
 		public ControlProgrammable(Base parent) : base(parent) { }
-		public static new ControlProgrammable CreateNode(Base parent) { return new ControlProgrammable(parent); }
 
 		public PersistRole.EnumRoleType RoleType
 		{
@@ -406,16 +376,12 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class ControlAxis : ControlProgrammable
 	{
-		public new const string StaticTag = "ControlAxis";
 		public ControlAxis(Base parent) : base(parent) { }
-		public static new ControlAxis CreateNode(Base parent) { return new ControlAxis(parent); }
 	}
 
 	public class ControlButton : ControlProgrammable
 	{
-		public new const string StaticTag = "ControlButton";
 		public ControlButton(Base parent) : base(parent) { }
-		public static new ControlButton CreateNode(Base parent) { return new ControlButton(parent); }
 
 		public bool Latchable
 		{
@@ -435,9 +401,7 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 	/// </summary>
 	public class ControlHat : ControlProgrammable
 	{
-		public new const string StaticTag = "ControlHat";
 		public ControlHat(Base parent) : base(parent) { }
-		public static new ControlHat CreateNode(Base parent) { return new ControlHat(parent); }
 
 		public uint Way
 		{
@@ -448,8 +412,6 @@ namespace Zalvazo.Common.NodeTree.Schema.SD
 
 	public class ControlMouseAxis : NodeControl
 	{
-		public new const string StaticTag = "ControlMouseAxis";
 		public ControlMouseAxis(Base parent) : base(parent) { }
-		public static new ControlMouseAxis CreateNode(Base parent) { return new ControlMouseAxis(parent); }
 	}
 }
