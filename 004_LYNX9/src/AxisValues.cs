@@ -1,3 +1,5 @@
+using System;
+
 namespace LYNX9
 {
     /// <summary>
@@ -61,7 +63,7 @@ namespace LYNX9
 
             if (group == ValueGroup.Sticks)
             {
-                Deadband2 = 1.0 - axis1.SaturationX;
+                Deadband2 = Math.Round(1.0 - axis1.SaturationX, 3);
             }
             else
             {

@@ -19,10 +19,10 @@ namespace LYNX9
         {
             byte[] result = new byte[SERIALIZED_SIZE];
 
-            // Fractions are stored in thousandths and the cast truncates, e.g. 0.2505 becomes 250.
-            ushort saturationX = (ushort)(SaturationX * 1000.0);
-            ushort saturationY = (ushort)(SaturationY * 1000.0);
-            ushort deadBand = (ushort)(DeadBand * 1000.0);
+            // Fractions are stored in thousandths, rounded to the nearest, e.g. 0.2504 becomes 250.
+            ushort saturationX = (ushort)Math.Round(SaturationX * 1000.0);
+            ushort saturationY = (ushort)Math.Round(SaturationY * 1000.0);
+            ushort deadBand = (ushort)Math.Round(DeadBand * 1000.0);
             // Curvature runs from -1 to 1 and maps onto 0..1000, e.g. -1 gives 0, 0 gives 500 and
             // 0.5 gives 750.
             ushort curvature = (ushort)((Curvature + 1.0) * 500.0);

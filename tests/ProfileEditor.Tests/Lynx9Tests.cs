@@ -48,11 +48,12 @@ namespace ProfileEditor.Tests
         }
 
         [Theory]
-        [InlineData(AxisValues.ValueGroup.Sticks, AxisValues.Response.Twitch)]
-        [InlineData(AxisValues.ValueGroup.Triggers, AxisValues.Response.Precision)]
-        public void AxisValuesSurviveExportSerializeDeserializeImport(AxisValues.ValueGroup group, AxisValues.Response mode)
+        [InlineData(AxisValues.ValueGroup.Sticks, AxisValues.Response.Twitch, 0.07)]
+        [InlineData(AxisValues.ValueGroup.Sticks, AxisValues.Response.Twitch, 0.08)]
+        [InlineData(AxisValues.ValueGroup.Triggers, AxisValues.Response.Precision, 0.25)]
+        public void AxisValuesSurviveExportSerializeDeserializeImport(AxisValues.ValueGroup group, AxisValues.Response mode, double deadband2)
         {
-            AxisValues values = new AxisValues { Sensitivity1 = 0.75, Sensitivity2 = 0.5, Deadband1 = 0.125, Deadband2 = 0.25, ResponseMode = mode };
+            AxisValues values = new AxisValues { Sensitivity1 = 0.75, Sensitivity2 = 0.5, Deadband1 = 0.125, Deadband2 = deadband2, ResponseMode = mode };
             CurveValues curve1, curve2;
             values.ExportValues(out curve1, out curve2, group);
 
