@@ -186,8 +186,9 @@ namespace Zalvazo.DeviceSeeds
 		}
 
 		/// <summary>
-		/// Marks the current seed's Controller in the profile to be saved, with the path to it and
-		/// the seed's description of the device (Members, ControlList).
+		/// Marks the current seed's Controller in the profile to be saved, with the path to it,
+		/// the seed's description of the device (Members, ControlList) and its first shift, so that
+		/// a profile saved before any edit has a saved shift for later edits.
 		/// </summary>
 		public void EnsureControllerMarkedAsSave(Base root)
 		{
@@ -208,6 +209,8 @@ namespace Zalvazo.DeviceSeeds
 				{
 					if (child is Member || child is ControlList)
 						SaveAll(child);
+					else if (child is ShiftList && child.FindChild(Shift.StaticTag) != null)
+						child.FindChild(Shift.StaticTag).UpSaveFlag(true);
 				}
 			}
 		}

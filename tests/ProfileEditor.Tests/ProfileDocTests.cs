@@ -8,6 +8,8 @@ using Zalvazo.Common.NodeTree;
 using Zalvazo.Common.NodeTree.Schema.SD;
 using Zalvazo.CustomArgs;
 using Zalvazo.DeviceSeeds;
+using Zalvazo.ProfileControl;
+using Zalvazo.ProfileEvents;
 using Zalvazo.ProfileEditorControl;
 
 namespace ProfileEditor.Tests
@@ -87,6 +89,35 @@ namespace ProfileEditor.Tests
 			Assert.Equal("Race", reopened.CurrentProfile.Name);
 			Shift shift = reopened.ShiftList.FindChild(Shift.StaticTag) as Shift;
 			Assert.Equal(command.Guid, ((Band)shift.Controls[2].FindChild(Bands.StaticTag).GetChild(1)).Command);
+		}
+
+		[Fact]
+		public void SavedBeforeAnyEditThenOpenedKeepsALaterEdit()
+		{
+			string path = Path.Combine(m_folder, "Unedited.pr0");
+			ProfileDoc doc = NewDoc();
+			doc.Doc.Title.Path = path;
+			Assert.True(DocFileOps.Save(doc));
+
+			ProfileDoc reopened = new ProfileDoc();
+			Assert.True(reopened.Doc.File.Open(path));
+			reopened.OnNewDoc();
+			EventsInstance.Events.ControlDataChange.Register(reopened.DataChangeHandler);
+			try
+			{
+				ProfileOperations.AssignMouse(65584, PersistRole.EnumRoleType.MouseY);
+			}
+			finally
+			{
+				EventsInstance.Events.ControlDataChange.Unregister(reopened.DataChangeHandler);
+			}
+			Assert.True(DocFileOps.Save(reopened));
+
+			ProfileDoc edited = new ProfileDoc();
+			Assert.True(edited.Doc.File.Open(path));
+			edited.OnNewDoc();
+			Shift shift = edited.ShiftList.FindChild(Shift.StaticTag) as Shift;
+			Assert.Equal(PersistRole.EnumRoleType.MouseY, ((ControlProgrammable)shift.Controls[1]).RoleType);
 		}
 
 		[Fact]
