@@ -209,8 +209,12 @@ namespace Zalvazo.DeviceSeeds
 				{
 					if (child is Member || child is ControlList)
 						SaveAll(child);
-					else if (child is ShiftList && child.FindChild(Shift.StaticTag) != null)
-						child.FindChild(Shift.StaticTag).UpSaveFlag(true);
+					else if (child is ShiftList)
+					{
+						Base shift = child.FindChild(Shift.StaticTag);
+						if (shift != null)
+							shift.UpSaveFlag(true);
+					}
 				}
 			}
 		}
