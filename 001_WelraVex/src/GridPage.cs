@@ -184,8 +184,9 @@ namespace WelraVex
 				float height;
 				if (m_heights.TryGetValue(ctrl.Hid, out height))
 				{
-					// Capping at height minus one means even the tallest row fits on an empty
-					// page, so the vertical paging loop always moves forward.
+					// Capping at height minus one keeps a row from being taller than the clip
+					// area. The grid below the header is shorter still, so DrawGrid lets a row
+					// that no page holds overflow the page it starts.
 					m_heights[ctrl.Hid] = Math.Min(Math.Max(size.Height, height), clientrect.Height - 1);
 				}
 				else
@@ -272,8 +273,8 @@ namespace WelraVex
                     float controlheight = m_heights[ctrl.Hid];
 
                     // A cell that would cross the bottom edge is not clipped. It starts the next
-                    // page instead.
-                    if (toppos + controlheight > pagerect.Bottom)
+                    // page instead, unless it is the page's first row, which no page could hold.
+                    if (toppos + controlheight > pagerect.Bottom && controlindex > m_startcontrol)
                     {
                         // dont draw the last cell - save it for next page
                         m_nextstartcontrol = controlindex;

@@ -92,25 +92,27 @@ namespace WelraVex
 
 		public bool PrinterSettings(Control parent)
 		{
-			PrintDialog printer = new PrintDialog();
-
-			printer.AllowCurrentPage = false;
-			printer.AllowPrintToFile = false;
-			printer.AllowSelection = false;
-			printer.AllowSomePages = false;
-			printer.PrintToFile = false;
-			printer.ShowHelp = true;
-			printer.ShowNetwork = true;
-
-			if (printer.ShowDialog(parent) == DialogResult.OK)
+			using (PrintDialog printer = new PrintDialog())
 			{
-				m_settings = printer.PrinterSettings;
-				// Taking the page settings from the dialog replaces the landscape setting and
-				// margins set in the constructor.
-				m_document.DefaultPageSettings = m_settings.DefaultPageSettings;
-				m_margin = m_document.DefaultPageSettings.Margins;
+				printer.AllowCurrentPage = false;
+				printer.AllowPrintToFile = false;
+				printer.AllowSelection = false;
+				printer.AllowSomePages = false;
+				printer.PrintToFile = false;
+				printer.ShowHelp = true;
+				printer.ShowNetwork = true;
 
-				return true;
+				if (printer.ShowDialog(parent) == DialogResult.OK)
+				{
+					m_settings = printer.PrinterSettings;
+					m_document.PrinterSettings = m_settings;
+					// Taking the page settings from the dialog replaces the landscape setting and
+					// margins set in the constructor.
+					m_document.DefaultPageSettings = m_settings.DefaultPageSettings;
+					m_margin = m_document.DefaultPageSettings.Margins;
+
+					return true;
+				}
 			}
 			return false;
 		}
@@ -122,9 +124,11 @@ namespace WelraVex
 				// Must run before each print or preview. Otherwise page numbers and GridPage's
 				// paging position would carry over from the previous run.
 				ResetDocument();
-				PrintPreviewDialog dialog = new PrintPreviewDialog();
-				dialog.Document = m_document;
-				dialog.ShowDialog(parent);
+				using (PrintPreviewDialog dialog = new PrintPreviewDialog())
+				{
+					dialog.Document = m_document;
+					dialog.ShowDialog(parent);
+				}
 				
 				return true;
 			}

@@ -355,15 +355,14 @@ namespace WelraVex
 				break;
 				case PersistRole.EnumRoleType.ProgrammableAbsolute:
 				{
+					// Without a Directional node DrawControlAxis draws the name with " (0)".
+					minsize = g.MeasureString(name + " (0)", ControlNameFont);
 					foreach (Base node in axis)
 					{
 						Directional axiscontroller = node as Directional;
 						if (axiscontroller != null)
 						{
-							// This text has no space before "(", but DrawControlAxis draws name +
-							// " (", so the drawn line can come out slightly wider than the one
-							// measured here.
-							minsize = g.MeasureString(name + "(" + axiscontroller.Sensitivity.ToString(System.Globalization.CultureInfo.CurrentCulture) + ")", ControlNameFont);
+							minsize = g.MeasureString(name + " (" + axiscontroller.Sensitivity.ToString(System.Globalization.CultureInfo.CurrentCulture) + ")", ControlNameFont);
 							SizeF upsize = MeasureDirectionalAxis(g, " = " + helper.GetCommandName(axiscontroller.Up), Resource.IncrementImage);
 							SizeF downsize = MeasureDirectionalAxis(g, " = " + helper.GetCommandName(axiscontroller.Down), Resource.DecrementImage);
 							// The width is the widest of the title, the up line and the down line.
@@ -688,9 +687,9 @@ namespace WelraVex
 		#region IDisposable Members
 
 		/// <summary>
-		/// All the fonts, brushes and pens the fields currently reference are disposed, including
-		/// ones the host put in through the setters. Afterwards nothing here may be used for
-		/// drawing.
+		/// All the fonts, brushes, pens and the string format the fields currently reference are
+		/// disposed, including ones the host put in through the setters. Afterwards nothing here
+		/// may be used for drawing.
 		/// </summary>
 		public void Dispose()
 		{
@@ -712,6 +711,8 @@ namespace WelraVex
 			if (m_font_shiftname != null) m_font_shiftname.Dispose();
 			if (m_font_subtitle != null) m_font_subtitle.Dispose();
 			if (m_font_title != null) m_font_title.Dispose();
+
+			if (m_fmt != null) m_fmt.Dispose();
 		}
 
 		#endregion

@@ -5,6 +5,7 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using WelraVex;
 using Xunit;
 using Zalvazo.Common.NodeTree;
@@ -102,6 +103,8 @@ namespace ProfileEditor.Tests
 
 			public override Graphics OnStartPage(PrintDocument document, PrintPageEventArgs e)
 			{
+				if (Pages.Count == 100)
+					throw new InvalidOperationException("The paging does not end.");
 				Bitmap page = new Bitmap(e.MarginBounds.Right + e.MarginBounds.Left, e.MarginBounds.Bottom + e.MarginBounds.Top);
 				Pages.Add(page);
 				Graphics g = Graphics.FromImage(page);
@@ -113,6 +116,12 @@ namespace ProfileEditor.Tests
 			{
 				e.Graphics.Dispose();
 			}
+		}
+
+		static PrintDocument Document(Pr0filePrinter printer)
+		{
+			// The printer keeps its PrintDocument to itself.
+			return (PrintDocument)typeof(Pr0filePrinter).GetField("m_document", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printer);
 		}
 
 		static int CountPixels(Bitmap page, Func<Color, bool> match)
@@ -138,8 +147,8 @@ namespace ProfileEditor.Tests
 
 			using (Pr0filePrinter printer = new Pr0filePrinter())
 			{
-				// The printer keeps its PrintDocument to itself; the recorder stands in for the print queue.
-				((PrintDocument)typeof(Pr0filePrinter).GetField("m_document", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(printer)).PrintController = recorder;
+				// The recorder stands in for the print queue.
+				Document(printer).PrintController = recorder;
 				printer.Artist.HeaderBackgroundBrush = new SolidBrush(Color.Lime);
 				printer.Artist.ControlNameBrush = new SolidBrush(Color.Red);
 
@@ -159,6 +168,53 @@ namespace ProfileEditor.Tests
 			}
 			// Every page has assigned cells (red control names).
 			Assert.All(recorder.Pages, p => Assert.True(CountPixels(p, c => c.R > 200 && c.G < 80 && c.B < 80) > 0));
+		}
+
+		[Fact]
+		public void ARowTallerThanThePageIsPrintedOnceAndThePagingEnds()
+		{
+			Profile profile = MakeProfile("Tall", 1, 0);
+			ProfileHelper helper = new ProfileHelper();
+			Assert.True(helper.SetData(profile, Balias));
+			Bands throttle = helper.GetAssignment(helper.Shift(0), 3).OfType<Bands>().Single();
+			for (uint value = 1; value <= 100; value++)
+			{
+				new Band(throttle) { Value = value };
+			}
+			PageRecorder recorder = new PageRecorder();
+
+			using (Pr0filePrinter printer = new Pr0filePrinter())
+			{
+				Document(printer).PrintController = recorder;
+				Assert.True(printer.SetProfileData(profile, Balias));
+				Assert.True(printer.Print(null));
+			}
+			// The rows before the throttle, the throttle alone, the rows after it.
+			Assert.Equal(3, recorder.Pages.Count);
+		}
+
+		[Fact]
+		public void ThePrinterPickedInTheSettingsDialogIsTheOnePrintedTo()
+		{
+			using (Pr0filePrinter printer = new Pr0filePrinter())
+			using (Timer timer = new Timer { Interval = 200 })
+			{
+				Assert.True(printer.SetProfileData(MakeProfile("Picked", 1, 0), Balias));
+				timer.Tick += (sender, e) =>
+				{
+					Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault();
+					if (dialog != null)
+					{
+						timer.Stop();
+						((Button)dialog.AcceptButton).PerformClick();
+					}
+				};
+				timer.Start();
+				Assert.True(printer.PrinterSettings(null));
+
+				PrintDocument document = Document(printer);
+				Assert.Same(document.DefaultPageSettings.PrinterSettings, document.PrinterSettings);
+			}
 		}
 
 		[Fact]
