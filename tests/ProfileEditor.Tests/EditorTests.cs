@@ -291,6 +291,27 @@ namespace ProfileEditor.Tests
         }
 
         [Fact]
+        public void TestOnADeviceThatRefusesTheProfileKeepsTheDocumentOnItsFile()
+        {
+            string file = SavedProfile();
+            m_editor.Plug("old.pr0");
+            // Pulled out as Test is pressed, before the editor hears of it: the device refuses.
+            File.Delete(Path.Combine(m_editor.DeviceFolder, "pad.device"));
+            try
+            {
+                m_editor.BroadcastAnswering<Form>(() => EventsInstance.Events.Command_TestProfile.Broadcast(new NoArgs()), dialog => dialog.DialogResult = DialogResult.OK);
+
+                Assert.Equal(file, m_editor.Doc.Doc.Title.Path);
+                Assert.Equal(Localize.LoadedProfile + ": " + Path.GetFileNameWithoutExtension(file), m_editor.ProfileLabel);
+            }
+            finally
+            {
+                m_editor.Unplug();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ClearRemovesTheDevicesProfile()
         {
             m_editor.Plug("old.pr0");

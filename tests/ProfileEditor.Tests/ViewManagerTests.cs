@@ -60,6 +60,22 @@ namespace ProfileEditor.Tests
             }
         }
 
+        /// <summary>
+        /// A plug-in that gives no views.
+        /// </summary>
+        class NoViewsDevice : IProfileDevice
+        {
+            public ReadOnlyCollection<IProfileView> Views(string skinId)
+            {
+                return null;
+            }
+
+            public IApplicationView ApplicationView(string skinId)
+            {
+                return null;
+            }
+        }
+
         private readonly EditorFixture m_editor;
 
         public ViewManagerTests(EditorFixture editor)
@@ -114,6 +130,15 @@ namespace ProfileEditor.Tests
             SetView("no such view");
 
             Assert.Equal("c", Shown(device));
+        }
+
+        [Fact]
+        public void NextViewAndSetViewByIdDoNothingWhenThePlugInGivesNoViews()
+        {
+            m_editor.Run(() => m_editor.Editor.ShowController(new NoViewsDevice(), Guid.NewGuid()));
+
+            m_editor.Run(() => EventsInstance.Events.Command_ViewPressed.Broadcast(new NoArgs()));
+            SetView("a");
         }
 
         [Fact]

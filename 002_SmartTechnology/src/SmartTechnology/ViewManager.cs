@@ -95,10 +95,11 @@ namespace SmartTechnology
                 set
                 {
                     // Restoring the saved colour first means turning the highlight off always
-                    // reverts the colour. The colour is only captured on a false-to-true change,
-                    // so setting true twice does not overwrite the default with the highlight
-                    // colour.
-                    BackColor = m_defaultColour;
+                    // reverts the colour; before the first highlight there is none saved yet. The
+                    // colour is only captured on a false-to-true change, so setting true twice
+                    // does not overwrite the default with the highlight colour.
+                    if (m_highlight)
+                        BackColor = m_defaultColour;
                     if (!m_highlight && value)
                     {
                         m_defaultColour = BackColor;
@@ -500,6 +501,10 @@ namespace SmartTechnology
         /// </summary>
         public void Event_ShowNextView(NoArgs args)
         {
+            // No views are loaded before the first seed, or when the device gave none.
+            if (m_readOnlyViews == null)
+                return;
+
             int toIndex = CurrentViewIndex; 
             int viewCount = m_readOnlyViews.Count;
             toIndex++;            
@@ -668,6 +673,9 @@ namespace SmartTechnology
         /// <param name="args"></param>
         private void Event_SetViewById(SetViewByIdArgs args)
         {
+            if (m_readOnlyViews == null)
+                return;
+
             for (int i = 0; i < m_readOnlyViews.Count; ++i)
             {
                 IProfileView view = m_readOnlyViews[i];

@@ -81,6 +81,9 @@ namespace SmartTechnology
 					actWidth = Properties.Settings.Default.width;
 					actHeight = Properties.Settings.Default.height;
 					actState = (System.Windows.WindowState)Properties.Settings.Default.state;
+					// A window closed while minimized reopens in the caller's state, not hidden.
+					if (actState == System.Windows.WindowState.Minimized)
+						actState = defaultState;
 
 
 					// The enclosing rectangle starts at the origin and only grows left or up, so
@@ -134,6 +137,8 @@ namespace SmartTechnology
 						// come from the settings.
 						m_width = window.Width;
 						m_height = window.Height;
+						// The fit test uses that current size; the stored one is not saved for it.
+						actWindowSize.Size = new System.Drawing.Size((int)m_width, (int)m_height);
 						// Maximizing would resize a window that is meant to stay fixed, so it
 						// reopens as normal.
 						if (actState == System.Windows.WindowState.Maximized)

@@ -413,9 +413,8 @@ namespace Zalvazo.ProfileEditorControl
             catch (Zalvazo.Exceptions.DeviceException e)
             {
                 PR("OpenHidDevice: " + e.Message);
-                // Only the device field is reset; a reader created before the failure is left in
-                // place.
-                m_showingDevice = null;
+                // The device and any reader created before the failure are closed.
+                CloseHidDevice();
             }
         }
 
@@ -640,10 +639,12 @@ namespace Zalvazo.ProfileEditorControl
             {
                 try
                 {            
-                    device = new Zalvazo.Devices.TorontoDevice(dev.LinkName);
-                    if (String.Compare(device.Profile, path, true, CultureInfo.InvariantCulture) == 0)
+                    using (device = new Zalvazo.Devices.TorontoDevice(dev.LinkName))
                     {
-                        device.ClearProfile();
+                        if (String.Compare(device.Profile, path, true, CultureInfo.InvariantCulture) == 0)
+                        {
+                            device.ClearProfile();
+                        }
                     }
                 }
                 catch { }
@@ -742,7 +743,7 @@ namespace Zalvazo.ProfileEditorControl
                 return;
 
             // GetTempFileName creates an empty file, so the Exists check below holds even if the
-            // save writes nothing; the file is deleted only after the test dialog closes.
+            // save writes nothing; the file is deleted when the test ends.
             String tempFilename = System.IO.Path.GetTempFileName();
 
             string path = m_profile.Doc.Title.Path;
@@ -760,26 +761,37 @@ namespace Zalvazo.ProfileEditorControl
             {
                 // The profile the device held before the test is kept so it can be put back; an
                 // empty value means there was none, and the device is cleared instead.
-                string profile = m_showingDevice.Profile;
+                string profile = null;
                 try
                 {
+                    profile = m_showingDevice.Profile;
                     m_showingDevice.Profile = m_profile.Doc.Title.Path;
                 }
                 catch (Zalvazo.Exceptions.DeviceException ex)
                 {
                     ShowProfileError();
                     PR("Handler_OnTestProfile: Failed to assign profile: " + ex.Message);
-                    // Returning here skips deleting the temp file and restoring the path, name and
-                    // dirty state.
+                    // The test ends here, so the temp file is deleted and the path, name and dirty
+                    // state are restored as after the dialog below.
+                    System.IO.File.Delete(tempFilename);
+                    m_profile.Doc.Title.Path = path;
+                    m_profile.CurrentProfile.Name = profilename;
+                    if (isdirty)
+                        m_profile.SetDirty();
                     return;
                 }
 
                 Testing dialog = new Testing();
                 dialog.Focus();
                 dialog.ShowDialog(this);
+                dialog.Dispose();
 
                 // #514331 TestProfile: Profile removed from device.
-                if (String.IsNullOrEmpty(profile))
+                if (m_showingDevice == null)
+                {
+                    // Unplugged while the dialog was open: the device is closed, nothing to put back.
+                }
+                else if (String.IsNullOrEmpty(profile))
                     m_showingDevice.ClearProfile();
                 else
                 {
