@@ -39,7 +39,7 @@ namespace LYNX9
 				typeof(RoutedEventHandler), typeof(AxisDisplay));
 
 		/// <summary>
-		/// One args instance per event, reused for every raise.
+		/// One args instance per event, reused for every raise; Handled is cleared before each.
 		/// </summary>
 		private RoutedEventArgs w_innerDeadzoneChangedEventArgs =
 			new RoutedEventArgs(AxisDisplay.InnerDeadzoneChangedEvent);
@@ -103,22 +103,22 @@ namespace LYNX9
 				w_xValueLabel.Content = value;
 				
 				// No translation needed, just bump it to the center
+				int minimum = (int)w_axisBox.X_Minimum;
 				int range = (int)(w_axisBox.X_Maximum - w_axisBox.X_Minimum);
 				int half = range >> 1;
 
-				// Compared against half the range, not minimum plus half.
-				if (value == half)
+				// Compared against minimum plus half the range, the value CenterPointer sets.
+				if (value == minimum + half)
 				{
-					w_axisBox.X = half;
+					w_axisBox.X = minimum + half;
 					return;
 				}
 				else
 				{
 					double scaledInnerDeadzone =	w_innerDeadzone.Width / w_axisBox.Width;
 					double scaledOuterDeadzone =	1 - scaledInnerDeadzone;
-					// The fraction runs 0..1 only when the minimum is 0, because the minimum is
-					// not subtracted here.
-					double valueFraction =			(double)value / range;
+					// The fraction runs 0..1 from the minimum to the maximum.
+					double valueFraction =			(double)(value - minimum) / range;
 					double translatedTo;
 
 					// From inner deadzone size to 100%, 100% value is the outer deadzone size
@@ -139,9 +139,10 @@ namespace LYNX9
 						translatedTo = 0.5 + scaledInnerDeadzone / 2 + scaledOuterDeadzone * valueFraction;
 					}
 
-					// The cast truncates, so with a range of 1000 the value 0.175 gives 175.
+					// The cast truncates, so with a range of 1000 the value 0.175 gives 175, placed
+					// past the minimum.
 					Int32 axisValue = (Int32)(range * translatedTo);
-					w_axisBox.X = axisValue;
+					w_axisBox.X = minimum + axisValue;
 				}
 			}
 		}
@@ -172,19 +173,20 @@ namespace LYNX9
 				w_yValueLabel.Content = value;
 
 				// No translation needed, just bump it to the center
+				int minimum = (int)w_axisBox.Y_Minimum;
 				int range = (int)(w_axisBox.Y_Maximum - w_axisBox.Y_Minimum);
 				int half = range >> 1;
 
-				if (value == half)
+				if (value == minimum + half)
 				{
-					w_axisBox.Y = half;
+					w_axisBox.Y = minimum + half;
 					return;
 				}
 				else
 				{
 					double scaledInnerDeadzone =	w_innerDeadzone.Height / w_axisBox.Height;
 					double scaledOuterDeadzone =	1 - scaledInnerDeadzone;
-					double valueFraction =			(double)value / range;
+					double valueFraction =			(double)(value - minimum) / range;
 					double translatedTo;
 
 					// From inner deadzone size to 100%, 100% value is the outer deadzone size
@@ -202,7 +204,7 @@ namespace LYNX9
 					}
 
 					Int32 axisValue = (Int32)(range * translatedTo);
-					w_axisBox.Y = axisValue;
+					w_axisBox.Y = minimum + axisValue;
 				}
 			}
 		}
@@ -352,6 +354,7 @@ namespace LYNX9
 			UpdateDeadzoneFill();
 			UpdateSensitivity();
 
+			w_innerDeadzoneChangedEventArgs.Handled = false;
 			this.RaiseEvent(w_innerDeadzoneChangedEventArgs);
 		}
 
@@ -379,6 +382,7 @@ namespace LYNX9
 			UpdateDeadzoneFill();
 			UpdateSensitivity();
 
+			w_outerDeadzoneChangedEventArgs.Handled = false;
 			this.RaiseEvent(w_outerDeadzoneChangedEventArgs);
 		}
 
@@ -390,6 +394,7 @@ namespace LYNX9
 			XSensitivity = value;
 			UpdateSensitivity();
 
+			w_xSensitivityChangedEventArgs.Handled = false;
 			this.RaiseEvent(w_xSensitivityChangedEventArgs);
 		}
 
@@ -401,6 +406,7 @@ namespace LYNX9
 			YSensitivity = value;
 			UpdateSensitivity();
 
+			w_ySensitivityChangedEventArgs.Handled = false;
 			this.RaiseEvent(w_ySensitivityChangedEventArgs);
 		}
 

@@ -57,7 +57,7 @@ namespace LYNX9
             this.InitializeComponent();
 
             m_loadedEffect = new System.Windows.Media.Effects.DropShadowEffect();
-            m_loadedEffect.Color = new System.Windows.Media.Color() { R = 0x00, G = 0x00, B = 0x00 };
+            m_loadedEffect.Color = new System.Windows.Media.Color() { A = 0xFF, R = 0x00, G = 0x00, B = 0x00 };
             m_loadedEffect.ShadowDepth = 0;
             m_loadedEffect.BlurRadius = 20;
 

@@ -167,6 +167,11 @@ namespace LYNX9
                         m_device = device;
                         deviceChanged = true;
                     }
+                    else
+                    {
+                        // the same device is still plugged in: close the handle opened above
+                        device.Close();
+                    }
                 }
                 catch
                 {
@@ -277,9 +282,9 @@ namespace LYNX9
         
         void Event_BatteryUpdate(object sender, EventArgs e)
         {
-            // Battery events arrive from the battery polling thread. Invoke blocks that thread
-            // until the UI thread has applied the value.
-            m_battery.Dispatcher.Invoke(new System.Action(() =>
+            // Battery events arrive from the battery polling thread. BeginInvoke leaves that thread
+            // free, as Lynx9Interface joins it on the UI thread when the device changes.
+            m_battery.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 m_battery.Value = Lynx9Interface.Instance.BatteryLevel;
             }));

@@ -129,6 +129,13 @@ namespace LYNX9
               }
               else
               {
+                  // close the previous data device before opening the new one
+                  if (DataDevice != null)
+                  {
+                      DataDevice.Dispose();
+                      m_dataDevice = null;
+                  }
+
                   // All HID interfaces are enumerated and the first one with the same VID/PID and
                   // a non-empty feature report is used. That interface can differ from the one
                   // passed in.
@@ -159,6 +166,7 @@ namespace LYNX9
                               }
                               else
                               {
+                                  hidDevice.Dispose();
                                   m_dataDevice = null;
                               }
                               
@@ -206,10 +214,11 @@ namespace LYNX9
 
               s_batteryLevel = value;
 
-              // raise the event
-              if (s_batteryUpdateEvent != null)
+              // raise the event; the copy keeps an unsubscribe on another thread from nulling it
+              EventHandler handler = s_batteryUpdateEvent;
+              if (handler != null)
               {
-                  s_batteryUpdateEvent(this, null);
+                  handler(this, null);
               }
           }
       }
@@ -234,10 +243,11 @@ namespace LYNX9
 
               s_batteryCharging = value;
               
-              // raise the event
-              if (s_batteryChargeUpdateEvent != null)
+              // raise the event; the copy keeps an unsubscribe on another thread from nulling it
+              EventHandler handler = s_batteryChargeUpdateEvent;
+              if (handler != null)
               {
-                  s_batteryChargeUpdateEvent(this, null);
+                  handler(this, null);
               }
           }
       }      
@@ -647,8 +657,8 @@ namespace LYNX9
 
               if (setFeatureResult == 0)
               {
-                  // Any input report ends this wait, battery and reboot reports included, which is
-                  // why UploadCurveData checks the echoed header. After 4 s with no report,
+                  // Any input report but a charging or reboot report ends this wait, which is why
+                  // UploadCurveData checks the echoed header. After 4 s with no report,
                   // m_receivedData stays null.
                   m_dataRecieved.WaitOne(RECIEVE_TIMEOUT);
               }
@@ -883,8 +893,9 @@ namespace LYNX9
               return;
           }
 
-          // The thread is signalled but not joined; it exits within one wait.
+          // The thread is signalled and joined, so it no longer reads the device once this returns.
           m_exitBatteryLevelRequests.Set();
+          m_batteryLevelRequestThread.Join();
       }
 
       void StartHidReader()
@@ -1009,7 +1020,7 @@ namespace LYNX9
                           m_threadHelper.MakeThreadSafe(new Threading.ThreadSafeDelegateNoArgs(PadNeedsReboot));
                       }
 
-                      break;
+                      return;
 
                   case BATTERY_CHARGE_FEATURE_ID:
                       // charging indicator
@@ -1022,12 +1033,12 @@ namespace LYNX9
                           IsBatteryCharging = false;
                       }
 
-                      break;
+                      return;
               }
           }
 
-          // Every input report, including reboot and charging reports, is stored as the reply to
-          // the pending SetFeatureWithRead.
+          // Every other input report is stored as the reply to the pending SetFeatureWithRead;
+          // reboot and charging reports are not replies and leave the wait running.
           m_receivedData = e.Data;
           m_dataRecieved.Set();
       }

@@ -108,11 +108,11 @@ namespace LYNX9
             if (Lynx9Interface.Instance.GetSleepTimeout(out value))
             {
                 w_timer.Value = value;
+                m_savedValue = value;
             }
 
-            // Taken even when the read fails, while the timer keeps its old value. The status is
-            // refreshed here because m_savedValue changes after the timer was set.
-            m_savedValue = value;
+            // Both keep their old values when the read fails. The status is refreshed here
+            // because m_savedValue changes after the timer was set.
             UpdateApplyStatus();
         }
 

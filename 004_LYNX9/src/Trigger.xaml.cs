@@ -210,6 +210,7 @@ namespace LYNX9
             UpdateSensitivityLine();
 
             // This is raised only for in-range values, and only after redrawing.
+            w_deadzoneChangedEventArgs.Handled = false;
             RaiseEvent(w_deadzoneChangedEventArgs);
         }
 
@@ -221,6 +222,7 @@ namespace LYNX9
             }
 
             UpdateSensitivityLine();
+            w_sensitivityChangedEventArgs.Handled = false;
             RaiseEvent(w_sensitivityChangedEventArgs);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using LYNX9;
 using Xunit;
@@ -31,8 +32,7 @@ namespace ProfileEditor.Tests
 
         /// <summary>
         /// Plugs in a pad with these feature reports and its battery at 57%, hands it to
-        /// Lynx9Interface and waits for the battery thread's first read (a device taken away
-        /// before that read stops the thread with an exception).
+        /// Lynx9Interface and waits for the battery thread's first read.
         /// </summary>
         private void PlugIn(params byte[][] features)
         {
@@ -84,6 +84,59 @@ namespace ProfileEditor.Tests
 
             // PlugIn has seen the battery level of its report arrive.
             Assert.Equal(0x0123, Lynx9Interface.Instance.FirmwareVersion);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TakingThePadAwayOrSwappingItEndsTheBatteryThread(bool swap)
+        {
+            // A subscriber that takes a while holds the battery thread inside its first read.
+            int testThread = Thread.CurrentThread.ManagedThreadId;
+            Thread batteryThread = null;
+            EventHandler slowSubscriber = delegate
+            {
+                if (Thread.CurrentThread.ManagedThreadId != testThread && batteryThread == null)
+                {
+                    batteryThread = Thread.CurrentThread;
+                    Thread.Sleep(500);
+                }
+            };
+            Lynx9Interface.Instance.BatteryUpdate += slowSubscriber;
+            try
+            {
+                PlugIn();
+                Lynx9Interface.Instance.Device = swap ? new HidDevice("lynx9") : null;
+
+                Assert.False(batteryThread.IsAlive);
+            }
+            finally
+            {
+                Lynx9Interface.Instance.BatteryUpdate -= slowSubscriber;
+            }
+        }
+
+        [Fact]
+        public void ChargingReportWhileWaitingIsNotTakenAsTheAxisDataReply()
+        {
+            PlugIn();
+            string input = Path.Combine(m_folder, "lynx9.device.input");
+            Thread pad = new Thread(() =>
+            {
+                // once the request is out: a charging report, then the reply (5-byte header, data)
+                HidDevice device = new HidDevice("lynx9");
+                SpinWait.SpinUntil(() => device.GetFeature(0x0b) != null, 5000);
+                File.AppendAllText(input, "report 00 fd 01 00 00 00 00 00\n");
+                Thread.Sleep(300);
+                File.AppendAllText(input, "report 00 0b 02 09 30 11 22 33\n");
+            });
+            pad.Start();
+
+            MethodInfo getDataStore = typeof(Lynx9Interface).GetMethod("GetDataStore", BindingFlags.NonPublic | BindingFlags.Instance);
+            byte[] data = (byte[])getDataStore.Invoke(Lynx9Interface.Instance, new object[] { (ushort)0x0930 });
+            pad.Join();
+
+            Assert.Equal(new byte[] { 0x11, 0x22, 0x33 }, data);
         }
     }
 }
