@@ -230,7 +230,7 @@ namespace Zalvazo.ProfileEditorControl
 			string commandLineFileName = Zalvazo.ProfileEvents.STCommandLineArgs.FileName;
 			// A valid existing file among the unrecognised arguments overrides the named file
 			// argument. When several are valid, the last one wins.
-			foreach (string fname in Zalvazo.ProfileEvents.STCommandLineArgs.UnknwonArguments)
+			foreach (string fname in Zalvazo.ProfileEvents.STCommandLineArgs.UnknownArguments)
 			{
 				if (String.IsNullOrEmpty(fname) == false && System.IO.File.Exists(fname) == true)
 					commandLineFileName = fname;

@@ -35,7 +35,7 @@ namespace Zalvazo.ProfileEvents
             get { return s_fileName; }
         }
 
-        public static IEnumerable<string> UnknwonArguments
+        public static IEnumerable<string> UnknownArguments
         {
             get { return s_unknownArguments; }
         }
