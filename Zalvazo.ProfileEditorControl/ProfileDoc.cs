@@ -209,7 +209,7 @@ namespace Zalvazo.ProfileEditorControl
 
 				// The order matters. Nodes must exist before template indexes are built, and the
 				// fallback chain and axis bands are handled after the index pass.
-				SD.Profile profile = AssertCast(m_profile.Root);
+				SD.Profile profile = AsProfile(m_profile.Root);
 				CurrentController = seed.AddTo(profile);
 				AddMissingNodes(profile, CurrentController, seed);
 				// Passing false means indexing runs only when the control list has no indexed
@@ -298,7 +298,7 @@ namespace Zalvazo.ProfileEditorControl
 		/// </summary>
 		public void OnNewDoc()
 		{
-			SD.Profile profile = AssertCast(m_profile.Root);
+			SD.Profile profile = AsProfile(m_profile.Root);
 			if (profile == null)
 				profile = CreateEmptyProfile();
 
@@ -413,10 +413,9 @@ namespace Zalvazo.ProfileEditorControl
 			}
 		}
 
-		private static SD.Profile AssertCast(TorvavoNode.Base root)
+		private static SD.Profile AsProfile(TorvavoNode.Base root)
 		{
-			SD.Profile profile = root as SD.Profile;
-			return profile;
+			return root as SD.Profile;
 		}
 
 		/// <summary>
