@@ -574,9 +574,9 @@ namespace Zalvazo.ProfileEditorControl
 		/// <summary>
 		/// Only hats that also appear in the control list get their bands completed.
 		/// </summary>
-		private static void AddHatBands(SD.ControlList controllist,SD.AssignmentList assignmantList)
+		private static void AddHatBands(SD.ControlList controllist,SD.AssignmentList assignmentList)
 		{
-			foreach (TorvavoNode.Base x in assignmantList)
+			foreach (TorvavoNode.Base x in assignmentList)
 			{
 				SD.ControlHat h = x as SD.ControlHat;
 				if (h != null)
@@ -752,22 +752,22 @@ namespace Zalvazo.ProfileEditorControl
 
 		/// <summary>
 		/// Walks template and control depth-first in parallel. It inserts each control at the flat
-		/// index undex and records the template once at that same index. The return value is the
+		/// index given and records the template once at that same index. The return value is the
 		/// next free index. A null control stops descent, so that subtree adds no slots.
 		/// </summary>
-		private int AssignIndexesAndTemplates(SD.ControlList controlList, SD.Shift shift, SD.NodeControl template, SD.NodeControl control, int undex)
+		private int AssignIndexesAndTemplates(SD.ControlList controlList, SD.Shift shift, SD.NodeControl template, SD.NodeControl control, int index)
 		{
 			if (control != null)
 			{
 				control.Template = template;
-				shift.Controls.Insert(undex, control);
+				shift.Controls.Insert(index, control);
 				if (controlList.Controls.Contains(template) == false)
 				{
-					PR("NodeControl - " + undex + ") 0x" + template.Hid.ToString("x") + " : " + template.Name + " - " + template.ToString());
-					template.Index = undex;
-					controlList.Controls.Insert(undex, template);
+					PR("NodeControl - " + index + ") 0x" + template.Hid.ToString("x") + " : " + template.Name + " - " + template.ToString());
+					template.Index = index;
+					controlList.Controls.Insert(index, template);
 				}
-				undex++;
+				index++;
 				if (template.HasChildren)
 				{
 					for (int x = 0; x < template.NChildren; ++x)
@@ -778,12 +778,12 @@ namespace Zalvazo.ProfileEditorControl
 						SD.NodeControl c = control.GetChild(x) as SD.NodeControl;
 						if (t != null)
 						{
-							undex = AssignIndexesAndTemplates(controlList, shift, t, c, undex);
+							index = AssignIndexesAndTemplates(controlList, shift, t, c, index);
 						}
 					}
 				}
 			}
-			return undex;
+			return index;
 		}
 
 
