@@ -341,15 +341,14 @@ namespace Zalvazo.ProfileEditorControl
 
 		public void BeforeShowFileSaveDialog(SaveFileDialog sfd)
 		{
-			// isRecent is true for an untitled document. It then gets the placeholder name, and
-			// the filter stays at its default.
-			bool isRecent = !m_doc.HasTitle;
-			sfd.FileName = isRecent ? Untitled : m_doc.Path;
+			// An untitled document gets the placeholder name, and the filter stays at its default.
+			bool isUntitled = !m_doc.HasTitle;
+			sfd.FileName = isUntitled ? Untitled : m_doc.Path;
 			sfd.InitialDirectory = String.IsNullOrEmpty(m_lastFolder) ? m_doc.Path : m_lastFolder;
 			sfd.DefaultExt = ".pr0";
 			sfd.Filter = ExtensionFilters;
 
-			if (isRecent == false)
+			if (isUntitled == false)
 			{
 				string ext = Path.GetExtension(m_doc.Path);
 				// A titled file without the .pr0 extension preselects the "All Files" filter,
@@ -424,11 +423,11 @@ namespace Zalvazo.ProfileEditorControl
 		/// </summary>
 		private static void AddMissingNodes(SD.Profile profile, SD.Controller controller, Zalvazo.DeviceSeeds.Seed seed)
 		{
-			SD.CommandList x = profile.FindChild(SD.CommandList.StaticTag) as SD.CommandList;
-			if (x == null)
+			SD.CommandList commandList = profile.FindChild(SD.CommandList.StaticTag) as SD.CommandList;
+			if (commandList == null)
 			{
-				x = SD.CommandList.CreateNode(profile);
-				x.Save = false;
+				commandList = SD.CommandList.CreateNode(profile);
+				commandList.Save = false;
 			}
 
 			SD.BlastList bl = profile.FindChild(SD.BlastList.StaticTag) as SD.BlastList;
@@ -445,15 +444,15 @@ namespace Zalvazo.ProfileEditorControl
 				c.Save = false;
 			}
 			// sync up with the device's controllist which is the most up to date
-			SD.ControlList tmp = seed.Controller.FindChildRecursive(SD.ControlList.StaticTag) as SD.ControlList;
-			if (tmp != null && c != null)
+			SD.ControlList seedControlList = seed.Controller.FindChildRecursive(SD.ControlList.StaticTag) as SD.ControlList;
+			if (seedControlList != null && c != null)
 			{
 				// Only inject a controllist from the seed when the profile is opened by an
 				// older editor without a controllist.  If we already have one, only use the
 				// seed controllist to update if the child count does not match.
-				if (tmp.NChildren != c.NChildren)
+				if (seedControlList.NChildren != c.NChildren)
 				{
-					SD.ControlList seedList = tmp.CloneEnsureSave(null) as SD.ControlList;
+					SD.ControlList seedList = seedControlList.CloneEnsureSave(null) as SD.ControlList;
 					seedList.InsertBefore(c);
 					c.Parent = null;
 					c.Save = false;
