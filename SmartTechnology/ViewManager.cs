@@ -240,8 +240,8 @@ namespace SmartTechnology
                     m_readOnlyViews[value].Visible = m_viewsVisible;
 
                     //Focus hack, for swap views
-                    var temp = m_readOnlyViews[value] as Control;
-                    temp.Focus();
+                    var viewControl = m_readOnlyViews[value] as Control;
+                    viewControl.Focus();
 
                     // The old view is hidden only after the new one is visible.
                     if(m_currentViewIndex != -1)
@@ -303,7 +303,7 @@ namespace SmartTechnology
 
             //Save this value for if we keep the same device in a seed change
             //early to stop selection to show the wrong click state in the buttons.
-            int temp = m_currentViewIndex;
+            int previousViewIndex = m_currentViewIndex;
 
             //Close all existing views
             bool found = false;
@@ -392,7 +392,7 @@ namespace SmartTechnology
             // The value saved earlier may fall outside the new view list. The CurrentViewIndex
             // setter then turns it into -1 and hides the view.
             if (reselect)
-                CurrentViewIndex = temp;
+                CurrentViewIndex = previousViewIndex;
             else if (m_readOnlyViews.Count > 0)
             {
                 if (m_seedViewStatus.ContainsKey(Seeds.Instance.CurSeed.Guid))

@@ -76,9 +76,9 @@ namespace Zalvazo.ProfileEditorControl
                     return System.IO.Path.GetFileNameWithoutExtension(m_profile.Doc.Title.Path);
                 else
                 {
-                    string temp = Pr0fileEditorForms.Localize.Untitled;
+                    string untitled = Pr0fileEditorForms.Localize.Untitled;
                     // An empty or missing localized string falls back to the literal "Untitled".
-                    return string.IsNullOrEmpty(temp) ? "Untitled" : temp;
+                    return string.IsNullOrEmpty(untitled) ? "Untitled" : untitled;
                 }
             }
         }
@@ -292,8 +292,8 @@ namespace Zalvazo.ProfileEditorControl
                 // and value and the broadcast all use the translated pair.
                 if (m_quirkyControls.IsOddControl(hid_args.Id) == true)
                 {
-                    Zalvazo.Devices.HidControl temp = m_quirkyControls.GetOddControl(hid_args);
-                    hid_args = new Zalvazo.Devices.HidControlEventArgs(temp.Hid, temp.Value, temp);
+                    Zalvazo.Devices.HidControl translated = m_quirkyControls.GetOddControl(hid_args);
+                    hid_args = new Zalvazo.Devices.HidControlEventArgs(translated.Hid, translated.Value, translated);
                 }
 
                 PR("Hid Device - 0x" + hid_args.Id.ToString("x") + " = 0x" + hid_args.Value.ToString("x"));
