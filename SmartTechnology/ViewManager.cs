@@ -324,9 +324,7 @@ namespace SmartTechnology
                 found = true;
                 foreach (IProfileView view in m_readOnlyViews)
                 {
-                    var viewPanel = view;
-
-                    viewPanel.Close();
+                    view.Close();
                 }
 
                 if (m_readOnlyViews.Count > MaximumToolStripViewButtons)
