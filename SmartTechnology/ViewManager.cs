@@ -566,7 +566,7 @@ namespace SmartTechnology
         private void InitEvents()
         {
             ProfileEventsClass Events = (ProfileEventsClass)(EventsInstance.Events);
-            Events.NewProfileData.Register(Event_ControlDataChanged);
+            Events.NewProfileData.Register(Event_NewProfileData);
             Events.ProfileButtonActivatedChanged.Register(Event_ProfileButtonStateTracker);
             Events.Command_ViewPressedFirstHandler(Event_ShowNextView);
             Events.SetViewByIdFirstHandler(Event_SetViewById);
@@ -695,7 +695,7 @@ namespace SmartTechnology
         /// get the latest information about profile/controller.
         /// </summary>
         /// <param name="args"></param>
-        private void Event_ControlDataChanged(NewProfileDataArgs args)
+        private void Event_NewProfileData(NewProfileDataArgs args)
         {
             m_controller = args.Controller;
             m_profile = args.Profile;
