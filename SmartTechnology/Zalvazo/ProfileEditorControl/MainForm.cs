@@ -101,7 +101,7 @@ namespace Zalvazo.ProfileEditorControl
 
             // Index 4 is the Views split button in the order the designer adds items to the tool
             // strip; changing that order hides a different item.
-            m_toolStrip.Items[4].Visible = false;
+            m_toolStrip.Items[SmartTechnology.ViewManager.DropDownButtonIndex].Visible = false;
             m_toolStrip.Renderer = new ProfileToolStripRenderer();
 
             
