@@ -46,13 +46,13 @@ namespace LYNX9
           [MethodImpl(MethodImplOptions.Synchronized)]
           add
           {
-              s_batteryUpdateEvent += value;
+              m_batteryUpdateEvent += value;
           }
 
           [MethodImpl(MethodImplOptions.Synchronized)]
           remove
           {
-              s_batteryUpdateEvent -= value;
+              m_batteryUpdateEvent -= value;
           }
       }
 
@@ -64,13 +64,13 @@ namespace LYNX9
           [MethodImpl(MethodImplOptions.Synchronized)]
           add
           {
-              s_batteryChargeUpdateEvent += value;
+              m_batteryChargeUpdateEvent += value;
           }
 
           [MethodImpl(MethodImplOptions.Synchronized)]
           remove
           {
-              s_batteryChargeUpdateEvent -= value;
+              m_batteryChargeUpdateEvent -= value;
           }
       }
 
@@ -201,21 +201,21 @@ namespace LYNX9
       {
           get
           {
-              return s_batteryLevel;
+              return m_batteryLevel;
           }
           // The event fires only on a change, on whichever thread set the value (the battery
           // thread or the connect/disconnect caller), with null event args.
           private set
           {
-              if (s_batteryLevel == value)
+              if (m_batteryLevel == value)
               {
                   return; // no change
               }
 
-              s_batteryLevel = value;
+              m_batteryLevel = value;
 
               // raise the event; the copy keeps an unsubscribe on another thread from nulling it
-              EventHandler handler = s_batteryUpdateEvent;
+              EventHandler handler = m_batteryUpdateEvent;
               if (handler != null)
               {
                   handler(this, null);
@@ -230,21 +230,21 @@ namespace LYNX9
       {
           get
           {
-              return s_batteryCharging;
+              return m_batteryCharging;
           }
           // This raises the event on the HID reader thread as well as on the caller of the Device
           // setter.
           private set
           {
-              if (s_batteryCharging == value)
+              if (m_batteryCharging == value)
               {
                   return; // no change                
               }
 
-              s_batteryCharging = value;
+              m_batteryCharging = value;
               
               // raise the event; the copy keeps an unsubscribe on another thread from nulling it
-              EventHandler handler = s_batteryChargeUpdateEvent;
+              EventHandler handler = m_batteryChargeUpdateEvent;
               if (handler != null)
               {
                   handler(this, null);
@@ -1045,11 +1045,11 @@ namespace LYNX9
 
       #endregion
 
-      int s_batteryLevel;
-      bool s_batteryCharging;
+      int m_batteryLevel;
+      bool m_batteryCharging;
 
-      EventHandler s_batteryUpdateEvent;
-      EventHandler s_batteryChargeUpdateEvent;
+      EventHandler m_batteryUpdateEvent;
+      EventHandler m_batteryChargeUpdateEvent;
       
       Thread m_batteryLevelRequestThread;
       
