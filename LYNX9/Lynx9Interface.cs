@@ -730,9 +730,9 @@ namespace LYNX9
           // Page count rounds up. For example, 200 bytes gives 3 pages of 96, 96 and 8, and the
           // last page is zero-padded. Empty data sends no pages, only the completion message. Byte
           // 4 is always 0, so the page number fits in byte 5 only up to 256 pages.
-          int bufferSize = (int)Math.Ceiling((double)data.Length / axisPayloadLength);          
+          int pageCount = (int)Math.Ceiling((double)data.Length / axisPayloadLength);          
 
-          for (int i = 0; i < bufferSize; i++)
+          for (int i = 0; i < pageCount; i++)
           {
               buffer[4] = 0x00;
               buffer[5] = (byte)i;                            
