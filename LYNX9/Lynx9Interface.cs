@@ -740,7 +740,7 @@ namespace LYNX9
               int offset = i * axisPayloadLength;
               int size = (data.Length - offset) > axisPayloadLength ? axisPayloadLength : (data.Length - offset);
 
-              Array.Clear(buffer, 6, 96); // clear the buffer from 6 up
+              Array.Clear(buffer, 6, axisPayloadLength); // clear the buffer from 6 up
               Array.Copy(data, offset, buffer, 6, size);
 
               int crcOffset = crcMessageLength;
