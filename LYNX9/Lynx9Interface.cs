@@ -591,7 +591,7 @@ namespace LYNX9
           {
               // Bytes 1-2 use the same byte-order flag as GetSleepTimeout, so a value read back
               // matches the value written.
-              byte[] data = { (byte)FeatureId.PowerTimer, 0x00, 0x00 };
+              byte[] data = { FeatureId.PowerTimer, 0x00, 0x00 };
 
               GeneralHelpers.ToByteArray(value, false, data, 1);
               result = (m_dataDevice.SetFeature(data) == 0);
