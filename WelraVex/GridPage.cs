@@ -165,15 +165,15 @@ namespace WelraVex
 					}
 					else if (hat != null)
 					{
-						bool is4way = false;
+						bool is8way = false;
 						ControlHat measureControl = ctrl as ControlHat;
 						if (measureControl != null)
 						{
-							// A hat whose Way is 8 or 9 is measured as 4-way. Every other value is
+							// A hat whose Way is 8 or 9 is measured as 8-way. Every other value is
 							// measured as the other layout.
-							is4way = (measureControl.Way == 9) || (measureControl.Way == 8);
+							is8way = (measureControl.Way == 9) || (measureControl.Way == 8);
 						}
-						size = artist.MeasureControlHat(g, ctrl.Name, is4way, hat, helper);
+						size = artist.MeasureControlHat(g, ctrl.Name, is8way, hat, helper);
 
 					}
 				}
@@ -355,13 +355,13 @@ namespace WelraVex
 					else if (hat != null)
 					{
 						bool isassigned = true;
-						bool is4way = false;
+						bool is8way = false;
 						ControlHat xhat = control as ControlHat;
 						if (xhat != null)
 						{
-							is4way = (xhat.Way == 9) || (xhat.Way == 8);
+							is8way = (xhat.Way == 9) || (xhat.Way == 8);
 						}
-						artist.DrawControlHat(isassigned, g, rect, control.Name, is4way, hat, helper);
+						artist.DrawControlHat(isassigned, g, rect, control.Name, is8way, hat, helper);
 					}
 				}
 			}
