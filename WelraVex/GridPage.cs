@@ -166,12 +166,12 @@ namespace WelraVex
 					else if (hat != null)
 					{
 						bool is8way = false;
-						ControlHat measureControl = ctrl as ControlHat;
-						if (measureControl != null)
+						ControlHat hatcontrol = ctrl as ControlHat;
+						if (hatcontrol != null)
 						{
 							// A hat whose Way is 8 or 9 is measured as 8-way. Every other value is
 							// measured as the other layout.
-							is8way = (measureControl.Way == 9) || (measureControl.Way == 8);
+							is8way = (hatcontrol.Way == 9) || (hatcontrol.Way == 8);
 						}
 						size = artist.MeasureControlHat(g, ctrl.Name, is8way, hat, helper);
 
@@ -356,10 +356,10 @@ namespace WelraVex
 					{
 						bool isassigned = true;
 						bool is8way = false;
-						ControlHat xhat = control as ControlHat;
-						if (xhat != null)
+						ControlHat hatcontrol = control as ControlHat;
+						if (hatcontrol != null)
 						{
-							is8way = (xhat.Way == 9) || (xhat.Way == 8);
+							is8way = (hatcontrol.Way == 9) || (hatcontrol.Way == 8);
 						}
 						artist.DrawControlHat(isassigned, g, rect, control.Name, is8way, hat, helper);
 					}
