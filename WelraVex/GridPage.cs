@@ -67,7 +67,6 @@ namespace WelraVex
 			// this is the public function used by the wrapper
 			// the wrapper calls the artist to draw the header, and this area is subtracted from the totall pagerect that is passed in to this function
 			// the remaining part of the pagerect (which is passed in to this function) is where the grid resides
-			bool morepagesrequired = false;
 
 			// just called once per document, to cacl the widths and heights, before printing
 			if (m_firsttime)
@@ -79,10 +78,8 @@ namespace WelraVex
 			}
 
 			// draw the grid
-			morepagesrequired = DrawGrid(g, artist, helper, pagerect);
-
 			// when we return true we are send to this function again, and an new page is inserted
-			return morepagesrequired;
+			return DrawGrid(g, artist, helper, pagerect);
 		}
 
 		/// <summary>
