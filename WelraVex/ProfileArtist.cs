@@ -532,8 +532,8 @@ namespace WelraVex
 
 		internal SizeF MeasureControlButton(Graphics g, string value)
 		{
-			SizeF badnumber = MeasureString(g, value, ControlNameFont);
-			return new SizeF(badnumber.Width + ControlPadding.Horizontal, badnumber.Height + ControlPadding.Vertical);
+			SizeF textsize = MeasureString(g, value, ControlNameFont);
+			return new SizeF(textsize.Width + ControlPadding.Horizontal, textsize.Height + ControlPadding.Vertical);
 		}
 
 		internal void DrawControlButton(bool isassigned, Graphics g, RectangleF rect, string value)
@@ -661,10 +661,10 @@ namespace WelraVex
 
 		internal SizeF MeasureControlShiftButton(Graphics g, string name)
 		{
-			SizeF badnumber = MeasureString(g, name + " = ", ControlNameFont);
+			SizeF textsize = MeasureString(g, name + " = ", ControlNameFont);
 			// The row is the name, " = " and then the shift image, so the width adds the image
 			// width to the measured text.
-			return new SizeF(badnumber.Width + Resource.ShiftImage.Size.Width + ControlPadding.Horizontal, badnumber.Height + ControlPadding.Vertical);
+			return new SizeF(textsize.Width + Resource.ShiftImage.Size.Width + ControlPadding.Horizontal, textsize.Height + ControlPadding.Vertical);
 		}
 
 		internal void DrawControlShiftButton(Graphics g, RectangleF rect, string name)
@@ -673,12 +673,12 @@ namespace WelraVex
 			// text and image.
 			g.FillRectangle(ShiftButtonBackgroundBrush, rect);
 
-			SizeF badnumber = MeasureString(g, name + " = ", ControlNameFont);
+			SizeF textsize = MeasureString(g, name + " = ", ControlNameFont);
 
-			RectangleF namerect = new RectangleF(rect.Left, rect.Top, badnumber.Width, badnumber.Height);
+			RectangleF namerect = new RectangleF(rect.Left, rect.Top, textsize.Width, textsize.Height);
 			g.DrawString(name + " = ", ControlNameFont, ControlNameBrush, namerect, StringFormat);
 
-			RectangleF imagerect = new RectangleF(rect.Left + badnumber.Width, rect.Top, Resource.ShiftImage.Size.Width, Resource.ShiftImage.Size.Height);
+			RectangleF imagerect = new RectangleF(rect.Left + textsize.Width, rect.Top, Resource.ShiftImage.Size.Width, Resource.ShiftImage.Size.Height);
 			g.DrawImage(Resource.ShiftImage, imagerect);
 		}
 
