@@ -244,7 +244,7 @@ namespace WelraVex
 		// zero and min only sets the span. With the callers' 0..30, a value of 15 in a 100-wide
 		// rect lands at Left + 50, and 30 lands on the right edge. When max equals min the float
 		// division yields infinity or NaN.
-		float x = rect.Left + (((float)rect.Width * (float)value) / (float)(max - min));
+		float x = rect.Left + ((rect.Width * value) / (max - min));
 		g.DrawLine(SliderPen, x, rect.Top + inset, x, rect.Bottom - inset);
 		}
 		#endregion
