@@ -333,16 +333,16 @@ namespace WelraVex
 							// 30% = ..." and "30% - 100% = ...". This relies on the bands arriving
 							// in ascending order.
 							uint previous = 0;
-							foreach (Base band in bands)
+							foreach (Base child in bands)
 							{
-								Band band8 = band as Band;
-								if (band8 != null)
+								Band band = child as Band;
+								if (band != null)
 								{
-									string bandname = FormatAxisBand(previous, band8.Value, helper.GetCommandName(band8.Command));
+									string bandname = FormatAxisBand(previous, band.Value, helper.GetCommandName(band.Command));
 									SizeF bandsize = MeasureString(g, bandname, CommandNameFont);
 									minsize.Width = Math.Max(minsize.Width, bandsize.Width);
 									minsize.Height += bandsize.Height; // add band height
-									previous = band8.Value;
+									previous = band.Value;
 								}
 							}
 							// Only the first Bands node of the axis is measured. DrawControlAxis
@@ -415,16 +415,16 @@ namespace WelraVex
 							// measuring it here, which keeps the layout equal to the total
 							// MeasureControlAxis added up.
 							float offset = rect.Top + minsize.Height;
-							foreach (Base band in bands)
+							foreach (Base child in bands)
 							{
-								Band band8 = band as Band;
-								if (band8 != null)
+								Band band = child as Band;
+								if (band != null)
 								{
-									string bandname = FormatAxisBand(previous, band8.Value, helper.GetCommandName(band8.Command));
+									string bandname = FormatAxisBand(previous, band.Value, helper.GetCommandName(band.Command));
 									SizeF bandsize = MeasureString(g, bandname, CommandNameFont);
 									RectangleF bandrect = new RectangleF(rect.Left, offset, rect.Width, bandsize.Height);
 									g.DrawString(bandname, CommandNameFont, CommandNameBrush, bandrect, StringFormat);
-									previous = band8.Value;
+									previous = band.Value;
 									offset += bandsize.Height;
 								}
 							}
@@ -554,18 +554,18 @@ namespace WelraVex
 						Bands bands = node as Bands;
 						if (bands != null)
 						{
-							foreach (Base band in bands)
+							foreach (Base child in bands)
 							{
-								Band band8 = band as Band;
+								Band band = child as Band;
 								// Measurement must apply the same DrawThisBand filter as
 								// DrawControlHat, otherwise the reserved height would not match
 								// the rows that are drawn.
-								if (band8 != null && DrawThisBand(band8.Value, way8))
+								if (band != null && DrawThisBand(band.Value, way8))
 								{
-									SizeF cmdmin = MeasureString(g, "= " + helper.GetCommandName(band8.Command), CommandNameFont);
+									SizeF cmdmin = MeasureString(g, "= " + helper.GetCommandName(band.Command), CommandNameFont);
 									// Every row is an arrow image followed by the command text, so
 									// the widest row decides the control width.
-									namemin.Width = Math.Max(namemin.Width, cmdmin.Width + HatImage(band8.Value).Size.Width);
+									namemin.Width = Math.Max(namemin.Width, cmdmin.Width + HatImage(band.Value).Size.Width);
 									namemin.Height += cmdmin.Height;
 								}
 							}
@@ -603,13 +603,13 @@ namespace WelraVex
 						if (bands != null)
 						{
 							float top = rect.Top + namemin.Height;
-							foreach (Base band in bands)
+							foreach (Base child in bands)
 							{
-								Band band8 = band as Band;
-								if (band8 != null && DrawThisBand(band8.Value, way8))
+								Band band = child as Band;
+								if (band != null && DrawThisBand(band.Value, way8))
 								{
-									Image hatimage = HatImage(band8.Value);
-									string hatcommand = "= " + helper.GetCommandName(band8.Command);
+									Image hatimage = HatImage(band.Value);
+									string hatcommand = "= " + helper.GetCommandName(band.Command);
 									SizeF cmdmin = MeasureString(g, hatcommand, CommandNameFont);
 
 									RectangleF hatrect = new RectangleF(rect.Left + 1, top, hatimage.Size.Width, hatimage.Size.Height);
