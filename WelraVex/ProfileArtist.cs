@@ -472,8 +472,8 @@ namespace WelraVex
 							// The slider takes the middle half of the width, leaving a quarter of
 							// the width free on each side. On a 200-wide rect it runs from Left +
 							// 50 to Left + 150.
-							float sideslide = rect.Width/2;
-							namerect = new RectangleF(rect.Left + sideslide/2, rect.Top + minsize.Height, rect.Width - sideslide, rect.Height - minsize.Height);
+							float narrowing = rect.Width/2;
+							namerect = new RectangleF(rect.Left + narrowing/2, rect.Top + minsize.Height, rect.Width - narrowing, rect.Height - minsize.Height);
 							DrawSlider(g, namerect, mousex.Sensitivity, 0, 30);
 							break;
 						}
@@ -490,8 +490,8 @@ namespace WelraVex
 						MouseY mousey = node as MouseY;
 						if (mousey != null)
 						{
-							float sideslide = rect.Width/2;
-							namerect = new RectangleF(rect.Left + sideslide/2, rect.Top + minsize.Height, rect.Width - sideslide, rect.Height - minsize.Height);
+							float narrowing = rect.Width/2;
+							namerect = new RectangleF(rect.Left + narrowing/2, rect.Top + minsize.Height, rect.Width - narrowing, rect.Height - minsize.Height);
 							DrawSlider(g, namerect, mousey.Sensitivity, 0, 30);
 							break;
 						}
@@ -640,11 +640,11 @@ namespace WelraVex
 							// The width is split into two halves, one slider per half, each
 							// narrowed by a quarter of the total width. On a 200-wide rect, X
 							// spans 25..75 and Y spans 125..175 from Left.
-							float innerrect = rect.Width/4;
-							namerect = new RectangleF(rect.Left + innerrect/2, rect.Top + namemin.Height, rect.Width/2 - innerrect, rect.Height - namemin.Height);
+							float narrowing = rect.Width/4;
+							namerect = new RectangleF(rect.Left + narrowing/2, rect.Top + namemin.Height, rect.Width/2 - narrowing, rect.Height - namemin.Height);
 							DrawSlider(g, namerect, mouse.XSensitivity, 0, 30);
 
-							namerect = new RectangleF(rect.Left + (rect.Width + innerrect)/2, rect.Top + namemin.Height, rect.Width/2 - innerrect, rect.Height - namemin.Height);
+							namerect = new RectangleF(rect.Left + (rect.Width + narrowing)/2, rect.Top + namemin.Height, rect.Width/2 - narrowing, rect.Height - namemin.Height);
 							DrawSlider(g, namerect, mouse.YSensitivity, 0, 30);
 							break;
 						}
