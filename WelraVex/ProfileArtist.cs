@@ -137,8 +137,8 @@ namespace WelraVex
 		}
 		public Brush ControlNameUnassignedBrush
 		{
-			get { return m_brush_controlname2; }
-			set { m_brush_controlname2 = value; }
+			get { return m_brush_controlunassigned; }
+			set { m_brush_controlunassigned = value; }
 		}
 		public Brush ShiftButtonBackgroundBrush
 		{
@@ -161,7 +161,7 @@ namespace WelraVex
 		Brush m_brush_shiftname	 = new SolidBrush(Color.White);
 		Brush m_brush_background	= new SolidBrush(Color.Gray);
 		Brush m_brush_controlname   = new SolidBrush(Color.Black);
-		Brush m_brush_controlname2  = new SolidBrush(Color.Gray);
+		Brush m_brush_controlunassigned = new SolidBrush(Color.Gray);
 		Brush m_brush_shiftbackground = new SolidBrush(Color.LightGray);
 		Brush m_brush_commandname   = new SolidBrush(Color.Black);
 
@@ -696,7 +696,7 @@ namespace WelraVex
 			if (m_brush_background != null) m_brush_background.Dispose();
 			if (m_brush_commandname != null) m_brush_commandname.Dispose();
 			if (m_brush_controlname != null) m_brush_controlname.Dispose();
-			if (m_brush_controlname2 != null) m_brush_controlname2.Dispose();
+			if (m_brush_controlunassigned != null) m_brush_controlunassigned.Dispose();
 			if (m_brush_shiftbackground != null) m_brush_shiftbackground.Dispose();
 			if (m_brush_shiftname != null) m_brush_shiftname.Dispose();
 			if (m_brush_subtitle != null) m_brush_subtitle.Dispose();
