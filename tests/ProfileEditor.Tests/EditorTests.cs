@@ -312,6 +312,32 @@ namespace ProfileEditor.Tests
         }
 
         [Fact]
+        public void TestOnADeviceUnpluggedAsTheDialogClosesDeletesTheTemporaryCopyAndKeepsTheDocumentOnItsFile()
+        {
+            string file = SavedProfile();
+            m_editor.Plug(string.Empty);
+            string during = null;
+            try
+            {
+                // Pulled out as the dialog is closed, before the editor hears of it.
+                m_editor.BroadcastAnswering<Testing>(() => EventsInstance.Events.Command_TestProfile.Broadcast(new NoArgs()), dialog =>
+                {
+                    during = m_editor.DeviceProfile;
+                    File.Delete(Path.Combine(m_editor.DeviceFolder, "pad.device"));
+                    dialog.Close();
+                });
+
+                Assert.False(File.Exists(during));
+                Assert.Equal(file, m_editor.Doc.Doc.Title.Path);
+            }
+            finally
+            {
+                m_editor.Unplug();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ClearRemovesTheDevicesProfile()
         {
             m_editor.Plug("old.pr0");

@@ -792,7 +792,18 @@ namespace Zalvazo.ProfileEditorControl
                     // Unplugged while the dialog was open: the device is closed, nothing to put back.
                 }
                 else if (String.IsNullOrEmpty(profile))
-                    m_showingDevice.ClearProfile();
+                {
+                    // Unplugged as the dialog closed, before the editor heard of it: the device
+                    // refuses, and the test ends as if it had been unplugged while the dialog was open.
+                    try
+                    {
+                        m_showingDevice.ClearProfile();
+                    }
+                    catch (Zalvazo.Exceptions.DeviceException ex)
+                    {
+                        PR("Handler_OnTestProfile: Failed to clear profile: " + ex.Message);
+                    }
+                }
                 else
                 {
                     // #618091 BUG - Device Not Found when Exiting Profile editor | Test dialog kept open
@@ -805,8 +816,9 @@ namespace Zalvazo.ProfileEditorControl
                         ShowProfileError();
                         PR("Handler_OnTestProfile: Failed to assign profile: " + ex.Message);
                         // If the earlier profile cannot be reassigned, the device is cleared so it
-                        // does not stay on the test profile.
-                        m_showingDevice.ClearProfile();
+                        // does not stay on the test profile, unless it was unplugged while the box was open.
+                        if (m_showingDevice != null)
+                            m_showingDevice.ClearProfile();
                     }
                 }
 
