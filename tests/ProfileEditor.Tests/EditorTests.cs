@@ -130,27 +130,35 @@ namespace ProfileEditor.Tests
         }
 
         /// <summary>
-        /// Broadcasts on the UI thread while a timer there hands the modal dialog of type T to
-        /// answer, which must close it.
+        /// Broadcasts on the UI thread while a timer there hands each modal dialog of type T, in
+        /// turn, to answer, which must close it.
         /// </summary>
         public void BroadcastAnswering<T>(Action broadcast, Action<T> answer) where T : Form
         {
             Run(() =>
             {
+                List<T> answered = new List<T>();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
                 timer.Interval = 200;
                 timer.Tick += (sender, e) =>
                 {
-                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form != m_host);
+                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form != m_host && !answered.Contains(form));
                     if (dialog != null)
                     {
-                        timer.Stop();
+                        answered.Add(dialog);
                         answer(dialog);
                     }
                 };
                 timer.Start();
-                broadcast();
-                timer.Dispose();
+                try
+                {
+                    broadcast();
+                }
+                finally
+                {
+                    // A broadcast that throws must not leave the timer answering the next test's dialogs.
+                    timer.Dispose();
+                }
             });
         }
 
@@ -311,20 +319,28 @@ namespace ProfileEditor.Tests
             }
         }
 
-        [Fact]
-        public void TestOnADeviceUnpluggedAsTheDialogClosesDeletesTheTemporaryCopyAndKeepsTheDocumentOnItsFile()
+        [Theory]
+        [InlineData("")]
+        [InlineData("old.pr0")]
+        public void TestOnADeviceUnpluggedAsTheDialogClosesDeletesTheTemporaryCopyAndKeepsTheDocumentOnItsFile(string old)
         {
             string file = SavedProfile();
-            m_editor.Plug(string.Empty);
+            m_editor.Plug(old);
             string during = null;
             try
             {
-                // Pulled out as the dialog is closed, before the editor hears of it.
-                m_editor.BroadcastAnswering<Testing>(() => EventsInstance.Events.Command_TestProfile.Broadcast(new NoArgs()), dialog =>
+                // Pulled out as the dialog is closed, before the editor hears of it; an old profile
+                // that cannot be put back brings up the error box.
+                m_editor.BroadcastAnswering<Form>(() => EventsInstance.Events.Command_TestProfile.Broadcast(new NoArgs()), dialog =>
                 {
-                    during = m_editor.DeviceProfile;
-                    File.Delete(Path.Combine(m_editor.DeviceFolder, "pad.device"));
-                    dialog.Close();
+                    if (dialog is Testing)
+                    {
+                        during = m_editor.DeviceProfile;
+                        File.Delete(Path.Combine(m_editor.DeviceFolder, "pad.device"));
+                        dialog.Close();
+                    }
+                    else
+                        dialog.DialogResult = DialogResult.OK;
                 });
 
                 Assert.False(File.Exists(during));

@@ -792,18 +792,7 @@ namespace Zalvazo.ProfileEditorControl
                     // Unplugged while the dialog was open: the device is closed, nothing to put back.
                 }
                 else if (String.IsNullOrEmpty(profile))
-                {
-                    // Unplugged as the dialog closed, before the editor heard of it: the device
-                    // refuses, and the test ends as if it had been unplugged while the dialog was open.
-                    try
-                    {
-                        m_showingDevice.ClearProfile();
-                    }
-                    catch (Zalvazo.Exceptions.DeviceException ex)
-                    {
-                        PR("Handler_OnTestProfile: Failed to clear profile: " + ex.Message);
-                    }
-                }
+                    ClearProfileAfterTest();
                 else
                 {
                     // #618091 BUG - Device Not Found when Exiting Profile editor | Test dialog kept open
@@ -816,9 +805,8 @@ namespace Zalvazo.ProfileEditorControl
                         ShowProfileError();
                         PR("Handler_OnTestProfile: Failed to assign profile: " + ex.Message);
                         // If the earlier profile cannot be reassigned, the device is cleared so it
-                        // does not stay on the test profile, unless it was unplugged while the box was open.
-                        if (m_showingDevice != null)
-                            m_showingDevice.ClearProfile();
+                        // does not stay on the test profile.
+                        ClearProfileAfterTest();
                     }
                 }
 
@@ -832,6 +820,23 @@ namespace Zalvazo.ProfileEditorControl
                 m_profile.CurrentProfile.Name = profilename;
                 if (isdirty)
                     m_profile.SetDirty();
+            }
+        }
+
+        // A pad pulled out as the Testing dialog closes may be gone, or not yet known to be gone and
+        // refuse; either way the test ends as if it had been unplugged while the dialog was open.
+        void ClearProfileAfterTest()
+        {
+            if (m_showingDevice == null)
+                return;
+
+            try
+            {
+                m_showingDevice.ClearProfile();
+            }
+            catch (Zalvazo.Exceptions.DeviceException ex)
+            {
+                PR("Handler_OnTestProfile: Failed to clear profile: " + ex.Message);
             }
         }
 
